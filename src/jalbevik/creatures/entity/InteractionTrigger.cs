@@ -1,0 +1,55 @@
+/*
+ * Trigger collider that offers the nearest parent IInteraction to any IInteractionController
+ * entering it and withdraws it on exit. Entry is refused when the interaction is not valid, the
+ * collider is on the ignore layer or the trigger is disabled. Exit skips the layer and disabled
+ * checks, so an offer made before disabling is still withdrawn.
+ */
+using jalbevik.creatures.entity.chunk.template;
+using jalbevik.creatures.entity.chunk;
+using jalbevik.creatures.lifeblock;
+using UnityEngine;
+using UnityEngine.Networking;
+
+namespace jalbevik.creatures.entity
+{
+	public class InteractionTrigger : MonoBehaviour
+	{
+		private IInteraction interactionEntity;
+		private LayerMask ignoreLayer = LayerMask.NameToLayer(App.Layers.IgnoreRaycast);
+		public bool disabled;
+
+		private void Awake()
+		{
+			interactionEntity = this.gameObject.GetComponentInParent<IInteraction>();
+		}
+
+		void OnEnable()
+		{
+			// Looked up again on every enable, so the cached parent follows hierarchy changes made
+			// while the object was disabled.
+			interactionEntity = this.gameObject.GetComponentInParent<IInteraction>();
+		}
+
+		private void OnTriggerEnter(Collider other)
+		{
+			if(interactionEntity == null || !interactionEntity.ValidInteraction() || 
+				other.gameObject.layer == ignoreLayer || disabled)
+				return;
+
+			IInteractionController pc = other.gameObject.GetComponentInParent<IInteractionController>();
+			if(!ObjectUtility.IsNullOrDestroyed(pc))
+				pc.AddInteraction(interactionEntity);
+				
+		}
+
+		private void OnTriggerExit(Collider other)
+		{
+			if(interactionEntity == null || !interactionEntity.ValidInteraction())
+				return;
+
+			IInteractionController pc = other.gameObject.GetComponentInParent<IInteractionController>();
+			if(!ObjectUtility.IsNullOrDestroyed(pc))
+				pc.RemoveInteraction(interactionEntity);
+		}
+	}
+}
