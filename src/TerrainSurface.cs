@@ -6,7 +6,6 @@
  */
 using UnityEngine;
 using jalbevik.creatures;
-using jalbevik.creatures.core;
 
 public class TerrainSurface {
 

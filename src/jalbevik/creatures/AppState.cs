@@ -300,7 +300,7 @@ namespace jalbevik.creatures {
 
 			HostInfo info = (HostInfo)optionalInfo["hostInfo"];
 			
-			socket = Networking.Connect (info.IpAddress, info.port, Networking.TransportationProtocolType.UDP, 
+			socket = Networking.Connect (info.ipAddress, info.port, Networking.TransportationProtocolType.UDP, 
 			                             IsWinRT, App.useNATPunchThrough, false, App.Version);
 
 			// If the socket is not yet connected, ConnectTimeout fires after five seconds and

@@ -4,7 +4,6 @@
  */
 using UnityEngine;
 
-using com.ootii.Cameras;
 using jalbevik.creatures.entity;
 using jalbevik.creatures.client.ui;
 

@@ -45,7 +45,7 @@ namespace com.jalbevik.practicalik {
 		/// <param name="springOffset">
 		/// Y offset. For calculation of ground clearance.
 		/// </param>
-		public void Add(string name, Vector3[] pos, float speedMultiplier, float springOffset) {
+		public void Add(string name, Vector3[] pos, float speedMultiplier, float springOffset = 0) {
 			if (!sequence.ContainsKey(name)) {
 			 					sequence.Add(name, new List<Vector3[]>());
 			 					// The speed multiplier is kept only from the first Add for a name;

@@ -6,7 +6,6 @@
  * SetCentron moves the Draggable pause from the old centron to the new one. ApplyBlockForce turns
  * the centron away from a LifeBlock in small capped steps.
  */
-using com.jalbevik.spider.ai;
 using UnityEngine;
 using System.Collections.Generic;
 

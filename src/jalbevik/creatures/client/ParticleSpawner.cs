@@ -4,7 +4,6 @@
  * instances back.
  */
 using UnityEngine;
-using jalbevik.creatures.core;
 using jalbevik.creatures.entity;
 using jalbevik.creatures.util.resourcePool;
 

@@ -335,6 +335,8 @@ namespace jalbevik.creatures.entity
 
         #region Rotation Methods
 
+        public void FaceDirection(Vector3 dir, float time = 0.3f) { FaceDirection(dir, time, null); }
+
         /// <summary>
         /// Only the horizontal part of dir counts, and a vertical or zero vector returns at once.
         /// The tween eases the rotation over time seconds on fixed-update steps.

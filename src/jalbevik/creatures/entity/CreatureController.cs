@@ -775,11 +775,11 @@ namespace jalbevik.creatures.entity {
                     // bigger take none.
                     if (!player.OnGround)
                     {
-                        if (creature.Size == CreatureSize.small)
+                        if (creature.Size == Creature.LifeBlockSize.SMALL)
                         {
                             TakeDamage(other, 100, false);
                         }
-                        else if (creature.Size < CreatureSize.large)
+                        else if (creature.Size < Creature.LifeBlockSize.BIG)
                         {
                             TakeDamage(other, 1f, false);
                         }

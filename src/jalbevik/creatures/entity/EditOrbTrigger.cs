@@ -308,7 +308,7 @@ namespace jalbevik.creatures.entity
 
             if (!entities.Contains(entity))
             {
-                if (entity.EntityType == EntityType.Controller ||
+                if (entity.EntityType == EntityType.Player ||
                     ((frozenCreature != null) && (!ObjectUtility.IsNullOrDestroyed(frozenCreature.Entity)) && entity == frozenCreature.Entity))
                 {
                     entities.Add(entity);

@@ -6,13 +6,10 @@
  * whether to spawn now, later or not at all.
  */
 using UnityEngine;
-using BeardedManStudios.FastBinaryJSON;
 using BeardedManStudios.Network;
 using System;
 using jalbevik.creatures.client;
 using jalbevik.creatures.lifeblock;
-using jalbevik.creatures.networking.rpc;
-using jalbevik.creatures.data;
 
 namespace jalbevik.creatures.entity
 {
@@ -59,11 +56,11 @@ namespace jalbevik.creatures.entity
             do
             {
                 // Integer Random.Range excludes the top, so indices run from 0 to Length-1, and
-                // drawing repeats until an entry's SpawnType is NPC.
+                // drawing repeats until an entry's SpawnType is Creature.
                 entityIndex = UnityEngine.Random.Range(0, App.GameData.entities.Length);
                 entity = App.GameData.GetEntityData(entityIndex);
             }
-            while (entity.SpawnType != EntityData.Spawn.NPC);
+            while (entity.SpawnType != EntityData.Type.Creature);
 
 
             // The chosen entry's resourceFile names a TextAsset under SavedCreatures whose bytes

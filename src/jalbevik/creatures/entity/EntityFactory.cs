@@ -11,7 +11,6 @@ using DarkTonic.MasterAudio;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using jalbevik.creatures.client;
-using jalbevik.creatures.data;
 using jalbevik.creatures.lifeblock;
 
 public static class Serialization

@@ -13,7 +13,6 @@ using DarkTonic.MasterAudio;
 using jalbevik.creatures.client;
 using jalbevik.creatures.entity;
 using jalbevik.creatures.lifeblock;
-using jalbevik.creatures.networking.rpc;
 
 namespace jalbevik.creatures.entity
 {

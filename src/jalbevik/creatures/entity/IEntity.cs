@@ -13,7 +13,7 @@ namespace jalbevik.creatures.entity
     public enum EntityType
     {
         /// <summary>
-        /// Unknown is -1, so Player is 0, Creature 1 and so on up to Breakable 10; inserting a
+        /// Unknown is -1, so Player is 0, Creature 1 and so on up to Weapon 11; inserting a
         /// member renumbers every member after it.
         /// </summary>
         Unknown = -1,
@@ -27,7 +27,8 @@ namespace jalbevik.creatures.entity
         EditField,
         Egg,
         Structure,
-        Breakable
+        Breakable,
+        Weapon
     }
 
     public interface IEntity

@@ -4,11 +4,8 @@
  * collider is on the ignore layer or the trigger is disabled. Exit skips the layer and disabled
  * checks, so an offer made before disabling is still withdrawn.
  */
-using jalbevik.creatures.entity.chunk.template;
-using jalbevik.creatures.entity.chunk;
 using jalbevik.creatures.lifeblock;
 using UnityEngine;
-using UnityEngine.Networking;
 
 namespace jalbevik.creatures.entity
 {

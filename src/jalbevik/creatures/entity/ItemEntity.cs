@@ -83,7 +83,7 @@ namespace jalbevik.creatures.entity
                 return;
             }
             this.itemId = itemId;
-            ItemDefinition itemById = App.GameData.ItemManager.GetItemById(itemId, false);
+            ItemDefinition itemById = App.GameData.ItemManager.GetItemById(itemId);
             ItemDefinitionRef = itemById;
             if (itemById == null || itemId == 0)
             {
@@ -325,7 +325,7 @@ namespace jalbevik.creatures.entity
             {
                 return;
             }
-            attributeSystem.Decrease(AttributeSystem.AttributeType.Health, damage, false);
+            attributeSystem.Decrease(AttributeSystem.AttributeType.Health, damage);
         }
 
         public string EmpathicHash

@@ -26,7 +26,7 @@ using DarkTonic.MasterAudio;
 		
 namespace jalbevik.creatures.entity
 {
-	public class PlayerController : Controller
+	public partial class PlayerController : Controller
 	{
 	
 	    #region variables

@@ -17,7 +17,7 @@ namespace jalbevik.creatures.entity{
 
         void OnCollisionEnter(Collision other)
         {
-            IEntity entity = Entity.GetEntity(other.gameObject);
+            IEntity entity = jalbevik.creatures.entity.Entity.GetEntity(other.gameObject);
             if (!ObjectUtility.IsNullOrDestroyed(entity))
             {
                 if (entity.EntityType == EntityType.Creature || entity.EntityType == EntityType.Structure)

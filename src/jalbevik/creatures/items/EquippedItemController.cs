@@ -65,17 +65,17 @@ namespace jalbevik.creatures.items
 			States[(int)ItemLogicType.Ball] = new BallItemLogic(this);
 			States[(int)ItemLogicType.Leash] = new LeashItemLogic(this);
 			States[(int)ItemLogicType.Egg] = new EggItemLogic(this);
-			States[(int)ItemLogicType.EntityAttachable] = new CreatureAttachableItemLogic(this);
+			States[(int)ItemLogicType.CreatureAttachable] = new CreatureAttachableItemLogic(this);
 			States[(int)ItemLogicType.EntityPlacement] = new EntityPlacementLogic(this);
 			States[(int)ItemLogicType.StructureAttachable] = new StructureAttachableItemLogic(this);
 			States[(int)ItemLogicType.Axe] = new AxeItemLogic(this);
 			States[(int)ItemLogicType.Torch] = new TorchItemLogic(this);
 			States[(int)ItemLogicType.Lantern] = new LanternItemLogic(this);
-			States[(int)ItemLogicType.Slingshot] = new SlingshotItemLogic(this);
+			States[(int)ItemLogicType.SlingShot] = new SlingshotItemLogic(this);
 			States[(int)ItemLogicType.Whistle] = new WhistleItemLogic(this);
 			States[(int)ItemLogicType.Bucket] = new BucketItemLogic(this);
 			States[(int)ItemLogicType.BucketFull] = new BucketFullItemLogic(this);
-			States[(int)ItemLogicType.Blowpipe] = new BlowpipeItemLogic(this);
+			States[(int)ItemLogicType.BlowPipe] = new BlowpipeItemLogic(this);
 			States[(int)ItemLogicType.Rock] = new RockItemLogic(this);
 
 			if (controllerInventory.thisEntity is PlayerController) {

@@ -20,7 +20,7 @@ namespace jalbevik.creatures.items
         {
             // The press is ignored while the arm layer is mid-transition or the player is already
             // eating.
-            if (playerController && !playerController.animator.IsInTransition((int)Jalbevik.AnimationLayer.Arms) && playerController.ActiveState != PlayerController.ControllerState.Eat)
+            if (playerController && !playerController.animator.IsInTransition(1) && playerController.ActiveState != PlayerController.ControllerState.Eat)
             {
                 itemController.itemInUse = true;
                 playerController.SetActiveState(PlayerController.ControllerState.Eat);

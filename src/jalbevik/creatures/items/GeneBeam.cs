@@ -212,7 +212,7 @@ namespace jalbevik.creatures.items
         void ReorientateLimb(Transform parent, bool ignoreBaseSnap = false) {
             thigh.transform.parent = null;
             calf.transform.parent = null;
-            foot.transform.parent = null;
+            this.foot.transform.parent = null;
             var lookDir = parent.InverseTransformDirection(cursor.transform.forward);
             var lookDirWorld = parent.TransformDirection(lookDir);
             var upDir =  parent.transform.TransformDirection(parent.GetComponent<Attachable>().InheritedLocalUp);
@@ -554,7 +554,7 @@ namespace jalbevik.creatures.items
                                         if (FollowCamDraggable != null) {
                                             FollowCamDraggable.SetFaceCamera (false);
                                         }
-                                        FollowCamDraggable = idealParent.Attachable;
+                                        FollowCamDraggable = idealParent.Attachable as Draggable;
                                         Draggable.GeneBeamNeckPreview = FollowCamDraggable;
                                     }
                                 }

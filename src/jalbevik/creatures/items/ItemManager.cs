@@ -11,7 +11,6 @@ using UnityEngine;
 
 using WyrmTale;
 using jalbevik.creatures.entity;
-using pooling;
 
 namespace jalbevik.creatures.items
 {

@@ -72,7 +72,7 @@ namespace jalbevik.creatures.items
                 float colliderSize = 2f;
 
                 // Spawn particle & hurt things around it, then destroys itself
-                App.ParticleSpawner.SpawnParticle(ParticleSpawner.ParticleType.LanternExplosion, position);
+                App.ParticleSpawner.SpawnParticle(client.ParticleSpawner.ParticleType.LanternExplosion, position, Vector3.up);
                 // Gathers every collider within the blast radius on the strike layer mask, which
                 // can include the struck entity itself.
                 Collider[] colliders = Physics.OverlapSphere(position, colliderSize, layerMask.value);

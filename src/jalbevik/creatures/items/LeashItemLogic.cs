@@ -50,7 +50,7 @@ namespace jalbevik.creatures.items
         {
             // Ignored while the arm layer is mid-transition or the player is already placing. The
             // action runs immediately, and the busy flag clears after a quarter second.
-            if (playerController && !playerController.animator.IsInTransition((int)Jalbevik.AnimationLayer.Arms) && playerController.ActiveState != PlayerController.ControllerState.Place)
+            if (playerController && !playerController.animator.IsInTransition(1) && playerController.ActiveState != PlayerController.ControllerState.Place)
             {
                 itemController.itemInUse = true;
                 playerController.SetActiveState(PlayerController.ControllerState.Place);

@@ -10,7 +10,6 @@ using jalbevik.creatures.ai;
 using jalbevik.creatures.client;
 using jalbevik.creatures.entity;
 using jalbevik.creatures.networking;
-using jalbevik.creatures.structures;
 using UnityEngine;
 
 namespace jalbevik.creatures.items

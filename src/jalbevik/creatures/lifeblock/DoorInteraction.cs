@@ -21,7 +21,7 @@ namespace jalbevik.creatures.lifeblock
 
 			if(!BeardedManStudios.Network.Networking.PrimarySocket.IsServer)
 				StartCoroutine(UnityUtils.WaitForLocalPlayerToInstantiate(() => {
-					App.GlobalRPC.RequestDoorStatus(creature.controller,lifeblock.Model.index);
+					App.GlobalRPC.RequestDoorStatus((ChunkController)creature.controller,lifeblock.Model.index);
 				}));
 		}
 		
@@ -47,7 +47,7 @@ namespace jalbevik.creatures.lifeblock
 			if(ValidInteraction())
 			{
 				// Nothing is changed locally here; closed changes only in SetClosed.
-				App.GlobalRPC.SetDoorClosed(creature.controller,lifeblock.Model.index,!closed);
+				App.GlobalRPC.SetDoorClosed((ChunkController)creature.controller,lifeblock.Model.index,!closed);
 			}
 		}
 

@@ -9,7 +9,6 @@
 using UnityEngine;
 
 using jalbevik.creatures.entity;
-using jalbevik.creatures.entity.ability;
 
 using Random = UnityEngine.Random;
 using Time = UnityEngine.Time;

@@ -401,7 +401,7 @@ namespace jalbevik.creatures.lifeblock
 		/// block becomes the root and that same root is handed to every descendant. Children are
 		/// linked with AddChild so the saved indices are kept.
 		/// </summary>
-		public static LifeBlockModel ReadData(BinaryReader reader, LifeBlockModel root) {
+		public static LifeBlockModel ReadData(BinaryReader reader, LifeBlockModel root = null) {
 			int id = reader.ReadUInt16();
 			Orientation childOrientation = (Orientation)reader.ReadByte ();
 			int index = reader.ReadUInt16 ();

@@ -6,7 +6,6 @@ using jalbevik.creatures.items;
 using jalbevik.creatures.networking;
 using jalbevik.creatures.util.resourcePool;
 using BeardedManStudios.Network;
-using Pathfinding;
 using UnityEngine;
 using DarkTonic.MasterAudio;
 using System.Collections.Generic;
@@ -281,7 +280,7 @@ namespace jalbevik.creatures.networking
         [BRPC]
         void RPCAddCreature(Vector3 position)
         {
-            App.EntityFactory.AddRandomCreature(position);
+            App.EntityFactory.AddRandomCreature(position, false);
         }
 
         #region Entity Methods
@@ -325,7 +324,7 @@ namespace jalbevik.creatures.networking
                 CreatureController creatureController = (CreatureController)creatureNetObj;
                 if(creatureController.ActiveState == CreatureController.ControllerState.AIControlled)
                 {
-                    LeashItemLogic leashItem = (LeashItemLogic)playerController.inventory.EquippedItem.States[(int)LeashItem.LeashState.OnCreature];
+                    LeashItemLogic leashItem = (LeashItemLogic)playerController.inventory.EquippedItem.States[(int)ItemLogicType.Leash];
                     leashItem.AttachLeashNetworkCallback(creatureController);
                 }
             }
@@ -345,7 +344,7 @@ namespace jalbevik.creatures.networking
             {
                 PlayerController playerController = (PlayerController)playerNetObj;
                 CreatureController creatureController = (CreatureController)creatureNetObj;
-                LeashItemLogic leashItem = (LeashItemLogic)playerController.inventory.EquippedItem.States[(int)LeashItem.LeashState.OnCreature];
+                LeashItemLogic leashItem = (LeashItemLogic)playerController.inventory.EquippedItem.States[(int)ItemLogicType.Leash];
                 leashItem.UnattachLeashNetworkCallback(creatureController);
             }
         }

@@ -6,7 +6,6 @@
  * skipped, and MouseLook drives the view instead.
  */
 using System;
-using jalbevik.creatures.core;
 using jalbevik.creatures.entity;
 using UnityEngine;
 using jalbevik.creatures;

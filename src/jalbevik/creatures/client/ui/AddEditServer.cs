@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-using UI;
 using System.Net;
 using BeardedManStudios.Network;
 
@@ -95,7 +94,7 @@ namespace jalbevik.creatures.client.ui
 		public void LoadServerInfo(HostInfoPanel hostInfoPanel)
 		{
 			this.hostInfoPanel = hostInfoPanel;
-			serverIPField.text = hostInfoPanel.HostInfo.IpAddress;
+			serverIPField.text = hostInfoPanel.HostInfo.ipAddress;
 			servernameField.text = hostInfoPanel.HostInfo.name;
 			title.text = "Edit Server";
 		}

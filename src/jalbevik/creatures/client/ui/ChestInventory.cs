@@ -5,7 +5,6 @@
  */
 using UnityEngine;
 using jalbevik.creatures.items;
-using jalbevik.creatures.tiles;
 using UnityEngine.UI;
 
 namespace jalbevik.creatures.client.ui

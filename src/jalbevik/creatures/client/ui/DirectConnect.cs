@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-using UI;
 using System.Net;
 using BeardedManStudios.Network;
 

@@ -10,7 +10,6 @@ using System.Collections.Generic;
 using jalbevik.creatures.items;
 using jalbevik.creatures.entity;
 using DarkTonic.MasterAudio;
-using jalbevik.creatures.multiplayer;
 using UnityStandardAssets.ImageEffects;
 
 namespace jalbevik.creatures.client.ui
@@ -228,7 +227,7 @@ namespace jalbevik.creatures.client.ui
 		{
 			// While on the main menu, the last entry is never removed, so the main menu stays as
 			// the floor of the stack.
-			if (App.CurrentState == Application.GameState.MainMenu && windowStack.Count == 1)
+			if (App.CurrentState == App.AppStateType.Menu && windowStack.Count == 1)
 				return;
 			windowStack.Pop();
 			// Peek throws on an empty stack, so a pop expects at least one window beneath. For

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using UI;
 using System.Collections.Generic;
 
 namespace jalbevik.creatures.client.ui

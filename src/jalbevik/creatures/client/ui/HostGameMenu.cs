@@ -3,7 +3,6 @@ using UnityEngine.UI;
 
 using BeardedManStudios.Network;
 
-using UI;
 using jalbevik.creatures.client.ui;
 
 namespace jalbevik.creatures.client.ui

@@ -230,7 +230,7 @@ namespace jalbevik.creatures.client.ui
             MainThreadManager.Run( () => {
                 foreach ( HostInfoPanel hip in hosts )
                 {
-                    if( hip.HostInfo.IpAddress.Equals( host.IpAddress ) )
+                    if( hip.HostInfo.ipAddress.Equals( host.ipAddress ) )
                     {
                         hip.PingReceived( time );
                         pingedHosts.Remove( hip );
@@ -393,7 +393,7 @@ namespace jalbevik.creatures.client.ui
                 }
                 
                 Dictionary<string,object> serverDict = new Dictionary<string, object>();
-                serverDict.Add( "ip", host.HostInfo.IpAddress );
+                serverDict.Add( "ip", host.HostInfo.ipAddress );
                 serverDict.Add( "port", host.HostInfo.port );
                 serverDict.Add( "name", host.HostInfo.name );
                 serversArray.Add( serverDict );

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Collections;
 
-using UI;
 
 namespace jalbevik.creatures.client.ui
 {
@@ -40,7 +39,7 @@ namespace jalbevik.creatures.client.ui
 		{
 			gameObject.SetActive(true);
 			SetMessage(text);
-			Show(instant:true);
+			Show(animated:false);
 			HideAfterDelayRoutine = HideAfterDelay(time);
 			StartCoroutine(HideAfterDelayRoutine);
 		}
@@ -56,7 +55,7 @@ namespace jalbevik.creatures.client.ui
 		IEnumerator HideAfterDelay(float time)
 		{
 			yield return new WaitForSeconds(time);
-			Dismiss(instant:true);
+			Dismiss(animated:false);
 		}
 	}
 }

@@ -11,7 +11,6 @@ using System.Collections;
 using System.Collections.Generic;
 using BeardedManStudios.Network;
 using BeardedManStudios.Network.Unity;
-using jalbevik.creatures.client.weather;
 using UnityEngine;
 using UnityEngine.UI;
 

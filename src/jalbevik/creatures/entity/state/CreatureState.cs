@@ -74,19 +74,19 @@ namespace jalbevik.creatures.entity.state
 		}
 
         /// <summary>
-        /// Dust plays only on terrain landings by creatures larger than EXTRASMALL, while falling
+        /// Dust plays only on terrain landings by creatures of SMALL size or larger, while falling
         /// damage is checked on every landing.
         /// </summary>
         public void Land(float speed)
         {
-            if (controller.motor.ActivePlatform != null && controller.motor.ActivePlatform.gameObject.layer == LayerMask.NameToLayer(App.Layers.Terrain) && controller.Creature.Size > Creature.LifeBlockSize.EXTRASMALL)
+            if (controller.motor.ActivePlatform != null && controller.motor.ActivePlatform.gameObject.layer == LayerMask.NameToLayer(App.Layers.Terrain) && controller.Creature.Size >= Creature.LifeBlockSize.SMALL)
             {
                 LandedEffect();
             }
             TakeFallingDamage(speed);
         }
         /// <summary>
-        /// HUGE creatures raise the large dust cloud and other sizes above EXTRASMALL raise the
+        /// HUGE creatures raise the large dust cloud and other sizes from SMALL up raise the
         /// small one.
         /// </summary>
         void LandedEffect()
@@ -95,7 +95,7 @@ namespace jalbevik.creatures.entity.state
             {
                 App.ParticleSpawner.SpawnParticle(ParticleSpawner.ParticleType.Dust, controller.transform.position, Vector3.up);
             }
-            else if (controller.Creature.Size > Creature.LifeBlockSize.EXTRASMALL)
+            else if (controller.Creature.Size >= Creature.LifeBlockSize.SMALL)
             {
                 App.ParticleSpawner.SpawnParticle(ParticleSpawner.ParticleType.SmallDust, controller.transform.position, Vector3.up);
             }
