@@ -49,7 +49,7 @@ namespace jalbevik.creatures.client.ui
 			RectTransform rect = (RectTransform)go.transform;
 			rect.SetParent (transform, false);
 
-			Text textValue = go.GetComponentInChildren<Text> ();
+			Text textValue = go.GetComponentInChildren<Text> (true);
 			textValue.text = text;
 
 			attributeList.Add (go);
