@@ -21,14 +21,17 @@ namespace Services
 
 		public Lobby(int port) { listener = TcpListener.Create(port); }
 
-		public void Start()
+		public void Start() { Accept(listener, Serve); }
+
+		// serves each connection on its own task
+		internal static void Accept(TcpListener listener, Action<TcpClient> serve)
 		{
 			listener.Start();
 			Task.Run(async () => {
 				while (true)
 				{
 					TcpClient client = await listener.AcceptTcpClientAsync();
-					_ = Task.Run(() => Serve(client));
+					_ = Task.Run(() => serve(client));
 				}
 			});
 		}

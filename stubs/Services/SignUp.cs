@@ -7,7 +7,6 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using System.Threading.Tasks;
 
 namespace Services
 {
@@ -18,17 +17,7 @@ namespace Services
 
 		public SignUp(int port) { listener = TcpListener.Create(port); }
 
-		public void Start()
-		{
-			listener.Start();
-			Task.Run(async () => {
-				while (true)
-				{
-					TcpClient client = await listener.AcceptTcpClientAsync();
-					_ = Task.Run(() => Serve(client));
-				}
-			});
-		}
+		public void Start() { Lobby.Accept(listener, Serve); }
 
 		void Serve(TcpClient client)
 		{

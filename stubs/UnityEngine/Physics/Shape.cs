@@ -34,7 +34,8 @@ namespace UnityEngine
 		{
 			Shape s = new Shape { kind = Height, td = td, tpos = pos };
 			float lo, hi; td.HeightRange(out lo, out hi);
-			s.bounds.SetMinMax(pos + new Vector3(0f, lo, 0f), pos + new Vector3(td.size.x, hi, td.size.z));
+			// solid below its surface, like a terrain collider: what ends up under the ground is pushed out on top
+			s.bounds.SetMinMax(pos + new Vector3(0f, lo - 10f, 0f), pos + new Vector3(td.size.x, hi, td.size.z));
 			return s;
 		}
 
