@@ -28,6 +28,7 @@ namespace Tests
 			EngineLoop.Reset();
 			Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "creatures-tests", Guid.NewGuid().ToString("N"));
 			Errors.Clear();
+			App.CurrentState = App.AppStateType.Unset;
 			Start.Scenes.Open();
 			Until(() => App.UI != null && App.UI.ActiveWindow == GameUI.Window.MainMenu, 30f);
 		}

@@ -31,6 +31,14 @@ namespace BeardedManStudios.Network.Unity
 		void Update()
 		{
 			Networking.Pump();
+			RunQueued();
+			Tick(0);
+		}
+
+		/// <summary>Runs the queued actions; the sockets also call it after each message, so work queued while handling
+		/// one runs before the next message is handled, in arrival order.</summary>
+		internal static void RunQueued()
+		{
 			while (true)
 			{
 				Action a;
@@ -42,7 +50,6 @@ namespace BeardedManStudios.Network.Unity
 				try { a(); }
 				catch (Exception e) { Debug.LogException(e); }
 			}
-			Tick(0);
 		}
 
 		void FixedUpdate() { Tick(1); }

@@ -174,7 +174,7 @@ namespace BeardedManStudios.Network
 			try
 			{
 				foreach (SimpleNetworkedMonoBehavior o in objects.Values.Distinct().ToList())
-					if (o != null && !o.sceneObject) o.Disconnect();
+					if (o != null && !o.sceneObject && o.isPlayer) o.Disconnect();
 			}
 			finally { Networking.current = prev; }
 			objects.Clear();
@@ -208,6 +208,7 @@ namespace BeardedManStudios.Network
 				}
 				catch (Exception e) { Debug.LogException(e); }
 				finally { Networking.current = prev; }
+				Unity.MainThreadManager.RunQueued();
 			}
 			if (open && !IsServer && !Connected && !gaveUp)
 			{

@@ -56,7 +56,7 @@ namespace BeardedManStudios.Network
 		public virtual void OfflineStart() { }
 		protected virtual void OwnerUpdate() { }
 		protected virtual void OwnerFixedUpdate() { }
-		/// <summary>When this peer's socket closes, or on the host when the owning player leaves: the object goes away.</summary>
+		/// <summary>A player's object, when this peer's socket closes or (on the host) its player leaves: it goes away.</summary>
 		public virtual void Disconnect() { Networking.Destroy(this); }
 		protected virtual void OnDestroy() { Networking.ForgetObject(this); }
 		#endregion

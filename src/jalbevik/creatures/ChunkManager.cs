@@ -461,7 +461,7 @@ namespace jalbevik.creatures
 		#region Entities in Chunks
 		/// <summary>
 		/// Filters the global entity set by which region the streamer maps each position to.
-		/// Destroyed entries, structures and positions outside any region are skipped.
+		/// Destroyed entries and positions outside any region are skipped.
 		/// </summary>
 		HashSet<IEntity> ChunkEntities(SceneSplit chunk)
 		{
@@ -469,11 +469,6 @@ namespace jalbevik.creatures
 			foreach (IEntity ent in this.entities)
 			{
 				if (ObjectUtility.IsNullOrDestroyed(ent))
-				{
-					continue;
-				}
-
-				if (ent.EntityType == EntityType.Structure) // Never save/unload structure objects.
 				{
 					continue;
 				}

@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.Animator: keeps parameters, plays the states of its controller data (see
 // AnimatorControllerData.cs), follows transitions, fires animation events by SendMessage, and calls
-// OnAnimatorMove / OnAnimatorIK(layer) each frame after Update. No pose is computed.
+// OnAnimatorMove / OnAnimatorIK(layer) each frame after Update. Clips hold no curves: the humanoid bones named in the
+// data are written back to their rest pose each frame, as an animation would pose them.
 using System;
 using System.Collections.Generic;
 
@@ -45,10 +46,11 @@ namespace UnityEngine
 		public AnimatorCullingMode cullingMode;
 		public AnimatorUpdateMode updateMode;
 		[NonSerialized] RuntimeAnimatorController m_Built;
-		[NonSerialized] bool m_IsBuilt;
+		[NonSerialized] bool m_IsBuilt, m_Off;
 		[NonSerialized] LayerRun[] m_Layers = new LayerRun[0];
 		[NonSerialized] Dictionary<int, ParamRun> m_Params = new Dictionary<int, ParamRun>();
 		[NonSerialized] Dictionary<HumanBodyBones, Transform> m_Bones = new Dictionary<HumanBodyBones, Transform>();
+		[NonSerialized] List<(Transform t, Vector3 p, Quaternion r)> m_Rest = new List<(Transform, Vector3, Quaternion)>();
 		[NonSerialized] Vector3 m_LookAtPosition;
 		[NonSerialized] float[] m_LookAtWeights = new float[5];
 
@@ -65,16 +67,31 @@ namespace UnityEngine
 		static void UpdateAll()
 		{
 			foreach (Animator a in s_Animators.ToArray())
-				if (a != null && a.isActiveAndEnabled && !a.gameObject.IsAsset) a.Tick(Time.deltaTime);
+				if (a != null && !a.gameObject.IsAsset)
+				{
+					if (a.isActiveAndEnabled) a.Tick(Time.deltaTime); else a.m_Off = true;
+				}
 		}
 
 		// Builds the runtime state from the controller data when the controller (re)appears.
 		void Build()
 		{
+			// like Unity, an animator that was disabled or inactive starts again from its default states
+			if (m_Off && isActiveAndEnabled)
+			{
+				m_Off = false;
+				foreach (LayerRun r in m_Layers) { r.cur = r.def.defaultState; r.curTime = 0f; r.next = null; }
+			}
 			if (m_IsBuilt && m_Built == m_Controller) return;
 			m_Built = m_Controller; m_IsBuilt = true;
 			m_Bones.Clear();
+			m_Rest.Clear();
 			if (m_Controller == null) { m_Layers = new LayerRun[0]; return; }
+			foreach (string path in m_Controller.bones.Values)
+			{
+				Transform b = transform.Find(path);
+				if (b != null) m_Rest.Add((b, b.localPosition, b.localRotation));
+			}
 			m_Layers = new LayerRun[m_Controller.layers.Count];
 			for (int i = 0; i < m_Layers.Length; i++)
 			{
@@ -89,6 +106,7 @@ namespace UnityEngine
 		{
 			Build();
 			if (m_Controller == null) return;
+			foreach (var b in m_Rest) if (b.t != null) { b.t.localPosition = b.p; b.t.localRotation = b.r; }
 			for (int i = 0; i < m_Layers.Length; i++)
 			{
 				LayerRun l = m_Layers[i];
@@ -211,7 +229,8 @@ namespace UnityEngine
 			if (s == null) return new AnimatorStateInfo();
 			return new AnimatorStateInfo { m_FullPath = s.fullPathHash, m_ShortName = s.shortNameHash, m_Name = s.nameHash, m_Tag = s.tagHash, m_NormalizedTime = time, m_Length = s.length, m_Speed = s.speed, m_Loop = s.loop };
 		}
-		LayerRun Layer(int layer) { Build(); return layer >= 0 && layer < m_Layers.Length ? m_Layers[layer] : null; }
+		// a disabled or inactive animator plays nothing: its layers read as empty
+		LayerRun Layer(int layer) { Build(); return isActiveAndEnabled && layer >= 0 && layer < m_Layers.Length ? m_Layers[layer] : null; }
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { LayerRun l = Layer(layerIndex); return l == null ? new AnimatorStateInfo() : Info(l.cur, l.curTime); }
 		public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex) { LayerRun l = Layer(layerIndex); return l == null ? new AnimatorStateInfo() : Info(l.next, l.nextTime); }
 		public bool IsInTransition(int layerIndex) { LayerRun l = Layer(layerIndex); return l != null && l.next != null; }

@@ -31,6 +31,7 @@ namespace UnityEngine
 			Time.s_Delta = d;
 			Time.s_Smooth = Time.frameCount == 1 ? d : Time.s_Smooth + (d - Time.s_Smooth) * 0.2f;
 			Time.s_Time += d;
+			Object.ProcessDestroyQueue(); // what code between frames destroyed is gone before this frame's scripts
 			Input.Update(dt);
 			Lifecycle.RunStarts();
 			while (Time.fixedDeltaTime > 0f && Time.s_FixedTime + Time.fixedDeltaTime <= Time.s_Time + 1e-7)

@@ -106,6 +106,7 @@ namespace UnityEngine
 		// the GameObject's activeInHierarchy changed: propagate to the subtree
 		internal static void ActivationChanged(GameObject go, bool active)
 		{
+			Physics.s_ActiveDirty = true;
 			List<GameObject> tree = new List<GameObject>();
 			Collect(go.m_Transform, tree);
 			foreach (GameObject g in tree)

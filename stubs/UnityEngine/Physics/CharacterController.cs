@@ -54,9 +54,10 @@ namespace UnityEngine
 			area.Encapsulate(CapsuleAt(pos + motion).bounds);
 			area.Expand(2f * (skin + stepOffset) + 0.1f);
 			List<Physics.Entry> others = new List<Physics.Entry>();
-			for (int i = 0; i < Physics.s_Colliders.Count; i++)
+			List<Collider> active = Physics.Active();
+			for (int i = 0; i < active.Count; i++)
 			{
-				Collider c = Physics.s_Colliders[i];
+				Collider c = active[i];
 				if (c.isTrigger || !c.Live || Inside(c) || !Physics.Collides(this, c)) continue;
 				Shape s = c.GetShape();
 				if (s.bounds.Intersects(area)) others.Add(new Physics.Entry { c = c, s = s });

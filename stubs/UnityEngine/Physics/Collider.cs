@@ -11,7 +11,7 @@ namespace UnityEngine
 		public PhysicMaterial sharedMaterial;
 		[NonSerialized] PhysicMaterial m_Instance;
 
-		public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
+		public bool enabled { get { return m_Enabled; } set { if (m_Enabled != value) Physics.s_ActiveDirty = true; m_Enabled = value; } }
 		public Rigidbody attachedRigidbody
 		{
 			get

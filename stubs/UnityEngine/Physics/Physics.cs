@@ -13,6 +13,20 @@ namespace UnityEngine
 		public static bool queriesHitTriggers = true;
 
 		internal static readonly List<Collider> s_Colliders = new List<Collider>();
+		// the live colliders (enabled, on active objects), rebuilt after a collider, an activation or a parent changes:
+		// pooled inactive objects hold most colliders and are skipped without being looked at
+		internal static bool s_ActiveDirty = true;
+		static readonly List<Collider> s_Active = new List<Collider>();
+		internal static List<Collider> Active()
+		{
+			if (s_ActiveDirty)
+			{
+				s_ActiveDirty = false;
+				s_Active.Clear();
+				foreach (Collider c in s_Colliders) if (c.Live) s_Active.Add(c);
+			}
+			return s_Active;
+		}
 		internal static readonly List<Rigidbody> s_Bodies = new List<Rigidbody>();
 		// pairs of colliders by Key (their instance ids)
 		static readonly HashSet<long> s_Ignored = new HashSet<long>();
@@ -37,10 +51,11 @@ namespace UnityEngine
 		}
 
 		static void Hook() { EngineLoop.FixedStepEnded -= Step; EngineLoop.FixedStepEnded += Step; }
-		internal static void Register(Collider c) { s_Colliders.Add(c); Hook(); }
+		internal static void Register(Collider c) { s_Colliders.Add(c); s_ActiveDirty = true; Hook(); }
 		internal static void Unregister(Collider c)
 		{
 			s_Colliders.Remove(c);
+			s_ActiveDirty = true;
 			int id = c.GetInstanceID();
 			if (s_Ignored.Count > 0) s_Ignored.RemoveWhere(k => (int)(k >> 32) == id || (int)k == id);
 		}
@@ -81,9 +96,10 @@ namespace UnityEngine
 			float len = direction.magnitude;
 			if (len < 1e-9f || float.IsNaN(len)) return hits;
 			Vector3 d = direction / len; float t; Vector3 n, p;
-			for (int i = 0; i < s_Colliders.Count; i++)
+			List<Collider> active = Active();
+			for (int i = 0; i < active.Count; i++)
 			{
-				Collider c = s_Colliders[i];
+				Collider c = active[i];
 				if (!Accept(c, mask, q)) continue;
 				Shape s = c.GetShape();
 				if (radius <= 0f)
@@ -170,16 +186,16 @@ namespace UnityEngine
 		public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
 		{
 			List<Collider> r = new List<Collider>();
-			for (int i = 0; i < s_Colliders.Count; i++)
-				if (Accept(s_Colliders[i], layerMask, queryTriggerInteraction) && s_Colliders[i].GetShape().OverlapsSphere(position, radius)) r.Add(s_Colliders[i]);
+			foreach (Collider c in Active())
+				if (Accept(c, layerMask, queryTriggerInteraction) && c.GetShape().OverlapsSphere(position, radius)) r.Add(c);
 			return r.ToArray();
 		}
 
 		// ---- simulation (EngineLoop.FixedStepEnded) ----
 		internal static List<Entry> World()
 		{
-			List<Entry> w = new List<Entry>(s_Colliders.Count);
-			foreach (Collider c in s_Colliders.ToArray())
+			List<Entry> w = new List<Entry>();
+			foreach (Collider c in Active().ToArray())
 				if (c.Live)
 				{
 					Rigidbody rb = c.attachedRigidbody;

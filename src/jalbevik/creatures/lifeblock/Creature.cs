@@ -482,7 +482,7 @@ public class Creature : MonoBehaviour {
 		IEnumerator<LifeBlockModel> iter = model.GetBlocksInChain().GetEnumerator();
 		iter.MoveNext();
 		var last = (LifeBlockModel)null;
-		while(last != iter.Current) {
+		while(iter.Current != null && last != iter.Current) {
 			AddLifeBlock(iter.Current, false);
 			last = iter.Current;
 			if (iter.Current.Data.IsLimb) {
