@@ -1,0 +1,287 @@
+using System.Linq;
+using com.jalbevik.practicalik;
+using jalbevik.creatures;
+using jalbevik.creatures.ai;
+using jalbevik.creatures.entity;
+using jalbevik.creatures.lifeblock;
+using UnityEngine;
+using Xunit;
+using Emotion = jalbevik.creatures.ai.CreatureAI.EmotionalState;
+using Orientation = jalbevik.creatures.lifeblock.LifeBlockModel.Orientation;
+
+namespace Tests
+{
+	public class CreatureTests
+	{
+		const int MouthId = 4, SaddleId = 20;
+
+		internal static Vector3 Player { get { return App.LocalPlayer.transform.position; } }
+
+		internal static float Ground(Vector3 at)
+		{
+			RaycastHit hit;
+			Physics.Raycast(at + Vector3.up * 20f, Vector3.down, out hit, 100f, 1 << LayerMask.NameToLayer(App.Layers.Terrain));
+			return hit.point.y;
+		}
+
+		internal static CreatureController Wait(System.Func<CreatureController, bool> found, float seconds = 10f)
+		{
+			CreatureController c = null;
+			Game.Until(() => (c = Object.FindObjectsOfType<CreatureController>().FirstOrDefault(x => x.ActiveState == CreatureController.ControllerState.AIControlled && found(x))) != null, seconds);
+			return c;
+		}
+
+		// The saved creature with more blocks attached to its body, built where the player looks.
+		internal static CreatureController Build(Vector3 at, params (int id, Orientation side, Vector3 offset)[] extra)
+		{
+			LifeBlockModel model = LifeBlockModel.Deserialize(((TextAsset)Resources.Load("SavedCreatures/Creature")).bytes);
+			foreach (var e in extra) new LifeBlockModel(e.id).AttachToParent(model, e.side, 0, e.offset);
+			App.EntityFactory.AddCreature(model, at, true);
+			return Wait(x => x.Creature.blocks.Count == model.GetBlocksInChain().Count);
+		}
+
+		// Extra mouths: attack 20 (15 with the saddle) against the player's 15, so the player is no threat to it.
+		internal static CreatureController BuildStrong(Vector3 at, bool saddled = false)
+		{
+			return Build(at, (MouthId, Orientation.Back, new Vector3(0, 0.25f, -0.75f)), (MouthId, Orientation.Back, new Vector3(0, -0.25f, -0.75f)), (saddled ? SaddleId : MouthId, Orientation.Up, new Vector3(0, 0.65f, 0)));
+		}
+
+		// Quits to the menu, which saves the world, and plays the save again.
+		internal static void SaveAndReload()
+		{
+			Game.Do("key Escape");
+			Game.Click("InGameMenu/QuitButton", 2f);
+			Game.Until(() => App.CurrentState == App.AppStateType.Menu && Game.Shown("MainMenu"), 30f);
+			Game.Click("MainMenu/ContinueButton");
+			Game.Do("click " + Game.Canvas + "LoadGameMenu/List/" + Object.FindObjectsOfType<jalbevik.creatures.client.ui.SavedGamePanel>().Single().name);
+			Game.Click("LoadGameMenu/PlayButton");
+		}
+
+		[Fact]
+		public void ACreatureSpawnsFromItsSavedModelAndStandsOnTheGround()
+		{
+			Game.NewGame("Creative");
+			App.GlobalRPC.AddCreature(Player + Vector3.forward * 25f + Vector3.up * 2f);
+			CreatureController c = Wait(x => true);
+			EngineLoop.RunSeconds(2f);
+
+			Creature body = c.Creature;
+			Assert.Equal(11, body.blocks.Count);
+			Assert.Equal((1, 1, 2), (body.eyeBlocks.Count, body.mouthBlocks.Count, body.LimbManager.limbs.Count));
+			Assert.Equal(50f, c.Health);
+			Assert.Equal(Emotion.Neutral, c.ai.CurrentEmotion);
+			float ground = Ground(c.transform.position);
+			Assert.True(c.motor.Grounded);
+			foreach (LegLimb leg in body.LimbManager.limbs.Cast<LegLimb>())
+				Assert.InRange(leg.TipOfFoot.y, ground - 0.2f, ground + 0.3f);
+			Assert.InRange(body.rootBlock.transform.position.y, ground + 1f, ground + 2f);
+			Assert.Empty(Game.Errors);
+		}
+
+		[Fact]
+		public void AWeakCreatureFleesFromThePlayerOnceItSensesHim()
+		{
+			Game.NewGame("Creative");
+			App.GlobalRPC.AddCreature(Player + Vector3.forward * 26f + Vector3.up * 2f);
+			CreatureController c = Wait(x => true);
+			EngineLoop.RunSeconds(0.5f);
+			Assert.Equal(Emotion.Neutral, c.ai.CurrentEmotion);
+			Assert.DoesNotContain(App.LocalPlayer, c.sensing.Targets);
+
+			Commands.Execute("key W 3");
+			Game.Until(() => c.ai.CurrentEmotion == Emotion.Scared, 3f);
+			Assert.Same(App.LocalPlayer, c.ai.ThreatEntity);
+			Assert.True(Vector3.Distance(Player, c.transform.position) < 20.5f);
+			Vector3 from = c.transform.position, fromPlayer = from - Player;
+			EngineLoop.RunSeconds(2f);
+
+			Vector3 away = c.transform.position - from;
+			away.y = fromPlayer.y = 0f;
+			Assert.True(away.magnitude > 8f, "fled " + away.magnitude);
+			Assert.True(Vector3.Angle(away, fromPlayer) < 45f, "fled towards " + away + " from the player at " + fromPlayer);
+			Assert.True(c.motor.Grounded);
+			Assert.Empty(Game.Errors);
+		}
+
+		[Fact]
+		public void ACreatureDefendsItsEggByPursuingAndBitingThePlayer()
+		{
+			Game.NewGame("Creative");
+			CreatureController c = BuildStrong(Player + new Vector3(4f, 0f, 8f));
+			EggEntity egg = null;
+			App.EntityFactory.InstantiateEgg(Player + Vector3.forward * 1.5f, Quaternion.identity, c.Creature.rootBlock.Model, c.EmpathicHash, e => egg = e);
+			EngineLoop.RunSeconds(0.5f);
+			Assert.Equal(Emotion.Neutral, c.ai.CurrentEmotion);
+			float health = App.LocalPlayer.Health;
+
+			Game.Do("key Mouse0", 1f);
+
+			Assert.True(egg.Health < egg.attributeSystem.GetMaxValue(AttributeSystem.AttributeType.Health));
+			Assert.Equal(Emotion.Angry, c.ai.CurrentEmotion);
+			Assert.Same(App.LocalPlayer, c.ai.ThreatEntity);
+			Game.Until(() => App.LocalPlayer.Health < health, 8f);
+			Assert.True(Vector3.Distance(c.transform.position, Player) < 3f);
+			Assert.Empty(Game.Errors);
+		}
+
+		[Fact]
+		public void AHungryCreatureWalksToABushAndEatsItsFruit()
+		{
+			Game.NewGame("Creative");
+			App.GlobalRPC.AddCreature(Player + Vector3.forward * 30f + Vector3.up * 2f);
+			CreatureController c = Wait(x => true);
+			ChunkController chunk = App.ChunkManager.ChunkControllerForChunk(App.ChunkManager.ModelStreamer.GetSceneAtPosition(c.transform.position));
+			Vector3 at = c.transform.position + new Vector3(4f, 0f, 3f);
+			chunk.CreateBreakable(new Vector3(at.x, Ground(at), at.z), Quaternion.identity, 0);
+			EngineLoop.RunSeconds(0.2f);
+			FruitInteraction fruit = Object.FindObjectOfType<FruitInteraction>();
+			fruit.NetworkFruitAvailable(true);
+			float max = c.attributeSystem.GetMaxValue(AttributeSystem.AttributeType.Energy);
+			c.attributeSystem.SetValue(AttributeSystem.AttributeType.Energy, max * 0.4f);
+
+			Game.Until(() => !fruit.FruitAvailable, 8f);
+
+			Assert.True(c.attributeSystem.GetValue(AttributeSystem.AttributeType.Energy) > max * 0.9f);
+			Assert.True(Vector3.Distance(c.transform.position, at) < 2f);
+			Assert.Empty(Game.Errors);
+		}
+
+		[Fact]
+		public void ThePlayerRidesATameCreatureBySaddle()
+		{
+			Game.NewGame("Creative");
+			CreatureController c = BuildStrong(Player + Vector3.forward * 1.8f, true);
+			c.empathicIntelligence.AddInteraction(App.LocalPlayer, jalbevik.creatures.entity.empathicintelligence.InteractionType.FedByEntity, 100f);
+			EngineLoop.RunSeconds(0.5f);
+			Vector3 start = c.transform.position;
+
+			Game.Do("key E");
+			Assert.Same(c, App.LocalPlayer.ControlledCreature);
+			Assert.Equal(CreatureController.ControllerState.PlayerControlled, c.ActiveState);
+			Assert.Equal("MountPoint", App.LocalPlayer.transform.parent.name);
+
+			Game.Do("key W 2", 2f);
+			Assert.True(c.transform.position.z - start.z > 4f, "rode to " + c.transform.position);
+			Assert.True(Player.y > c.Creature.rootBlock.transform.position.y);
+
+			Game.Do("key E");
+			Assert.Null(App.LocalPlayer.ControlledCreature);
+			Assert.Null(App.LocalPlayer.transform.parent);
+			Assert.Equal(CreatureController.ControllerState.AIControlled, c.ActiveState);
+			Assert.Empty(Game.Errors);
+		}
+
+		[Fact]
+		public void ATiredCreatureSleepsKneelingUntilSomethingHitsIt()
+		{
+			Game.Boot();
+			EngineLoop.RunSeconds(12f, 0.25f);	// a creature naps 16 s into the game at the earliest
+			Game.Click("MainMenu/NewGameButton");
+			Game.Click("NewGameMenu/CreativeButton");
+			Game.Click("NewGameMenu/StartButton");
+			Game.Until(() => App.LocalPlayer != null && Game.Shown("InGameHUD"), 60f);
+			CreatureController c = BuildStrong(Player + Vector3.forward * 4f);
+			c.attributeSystem.SetValue(AttributeSystem.AttributeType.Rest, 20f);
+
+			Game.Until(() => c.Sleeping, 5f);
+			EngineLoop.RunSeconds(0.5f);
+			Assert.True(c.Kneeling);
+			Assert.Equal(Creature.CreatureAnimationState.EYECLOSED, c.Creature.animationState);
+			Assert.Equal(Vector3.zero, c.Command.moveInput);
+
+			App.EntityFactory.InstantiateItem(32, c.Creature.rootBlock.transform.position + Vector3.up * 2f, Quaternion.identity, null, null, -1, -1, item => item.Drop());
+			Game.Until(() => !c.Sleeping, 3f);
+			Assert.False(c.Kneeling);
+			Assert.Empty(Game.Errors);
+		}
+
+		[Fact]
+		public void PettingByAStrangerAngersACreature()
+		{
+			Game.NewGame("Creative");
+			CreatureController c = BuildStrong(Player + Vector3.forward * 3f);
+
+			App.GlobalRPC.PetCreature(c, App.LocalPlayer);
+			EngineLoop.RunSeconds(0.5f);
+
+			Assert.Equal(Emotion.Angry, c.ai.CurrentEmotion);
+			Assert.False(c.ai.FightToKill);
+			Assert.Same(App.LocalPlayer, c.ai.ThreatEntity);
+			Assert.Equal(Creature.CreatureAnimationState.ANGRY, c.Creature.animationState);
+			Assert.Empty(Game.Errors);
+		}
+
+		[Fact]
+		public void AStarvingCreatureTurnsSadAndKneels()
+		{
+			Game.NewGame("Creative");
+			CreatureController c = BuildStrong(Player + Vector3.forward * 3f);
+
+			c.attributeSystem.SetValue(AttributeSystem.AttributeType.Energy, 1f);
+			Game.Until(() => c.ai.CurrentEmotion == Emotion.Sad, 2f);
+			EngineLoop.RunSeconds(0.5f);
+
+			Assert.True(c.Kneeling);
+			Assert.Equal(Creature.CreatureAnimationState.SAD, c.Creature.animationState);
+			Assert.Empty(Game.Errors);
+		}
+
+		[Fact]
+		public void AKilledCreatureFallsApartIntoTheItemsOfItsBlocks()
+		{
+			Game.NewGame("Creative");
+			CreatureController c = BuildStrong(Player + Vector3.forward * 4f);
+			int items = Object.FindObjectsOfType<ItemEntity>().Length;
+
+			App.GlobalRPC.DamageEntity(c, App.LocalPlayer, 1000f);
+			EngineLoop.RunSeconds(0.1f);
+			Assert.Equal(CreatureController.ControllerState.Dead, c.ActiveState);
+			Game.Until(() => c == null, 5f);
+
+			int[] dropped = Object.FindObjectsOfType<ItemEntity>().Select(i => i.ItemDefinitionRef.id).OrderBy(i => i).ToArray();
+			Assert.Equal(new[] { 1, 2, 3, 3, 3, 3, 4, 4 }, dropped.Skip(items));
+			Assert.Empty(Game.Errors);
+		}
+
+		[Fact]
+		public void ACreatureInAnEditOrbIsFrozenUntilTheOrbCloses()
+		{
+			Game.NewGame("Creative");
+			CreatureController c = BuildStrong(Player + Vector3.forward * 5f);
+			App.GlobalRPC.CreateEditOrb(c.transform.position, App.LocalPlayer.NetworkedId, c.NetworkedId);
+			Game.Until(() => c.ActiveState == CreatureController.ControllerState.Frozen, 3f);
+			float rest = c.attributeSystem.GetValue(AttributeSystem.AttributeType.Rest);
+
+			App.GlobalRPC.PetCreature(c, App.LocalPlayer);
+			EngineLoop.RunSeconds(2f);
+			Assert.True(c.AllowEdit && c.motor.hoverMode && c.Creature.Frozen);
+			Assert.Equal(Emotion.Neutral, c.ai.CurrentEmotion);
+			Assert.Equal(rest, c.attributeSystem.GetValue(AttributeSystem.AttributeType.Rest));
+
+			Object.FindObjectOfType<EditOrbTrigger>().SetEditModeActive(false);
+			Game.Until(() => c.ActiveState == CreatureController.ControllerState.AIControlled, 2f);
+			Assert.False(c.Creature.Frozen);
+			Assert.Empty(Game.Errors);
+		}
+
+		[Fact]
+		public void ACreatureKeepsItsBodyAndWhatItKnowsOfThePlayerThroughSaveAndLoad()
+		{
+			Game.NewGame("Creative");
+			CreatureController c = BuildStrong(Player + Vector3.forward * 5f, true);
+			c.empathicIntelligence.AddInteraction(App.LocalPlayer, jalbevik.creatures.entity.empathicintelligence.InteractionType.FedByEntity, 100f);
+			string kind = c.EmpathicHash;
+			Vector3 at = c.transform.position;
+
+			SaveAndReload();
+			c = Wait(x => true, 30f);
+
+			Assert.Equal(kind, c.EmpathicHash);
+			Assert.Equal(14, c.Creature.blocks.Count);
+			Assert.Contains(c.Creature.blocks, b => b.Model.Data.HashId == SaddleId);
+			Assert.True(Vector3.Distance(at, c.transform.position) < 1f);
+			Assert.InRange(c.empathicIntelligence.FriendIndex(App.LocalPlayer), 0.2f, 0.3f);
+			Assert.Empty(Game.Errors);
+		}
+	}
+}
