@@ -457,7 +457,7 @@ namespace jalbevik.creatures.entity
         protected virtual void Interact()
         {
             Command.interact = false;
-            while (interactions.Remove(null)) ;
+            interactions.RemoveAll(i => ObjectUtility.IsNullOrDestroyed(i));
 
             if (interactions.Count > 0)
             {
