@@ -44,7 +44,7 @@ namespace Start
 		}
 
 		// What the Game scene holds: App with the sky, the player tracker and the three streamers under it,
-		// and the scene objects that nothing creates.
+		// and the scene objects that nothing creates, the water surface among them.
 		static void BuildGame()
 		{
 			GameObject app = new GameObject("App");
@@ -65,6 +65,13 @@ namespace Start
 			new GameObject("AMManager", typeof(AMManager));
 			new GameObject("MasterAudio", typeof(MasterAudio));
 			new GameObject("EventSystem", typeof(EventSystem));
+			// the water surface over the terrain streamer's lake region (regions of 100 m): a trigger, so that it stops nobody
+			GameObject water = new GameObject("Water");
+			water.layer = LayerMask.NameToLayer("Water");
+			BoxCollider surface = water.AddComponent<BoxCollider>();
+			surface.isTrigger = true;
+			surface.size = new Vector3(100f, 10f, 100f);
+			water.transform.position = new Vector3((Streamer.LakeX + 0.5f) * 100f, App.WaterLevel - 5f, (Streamer.LakeZ + 0.5f) * 100f);
 			SpawnPoints points = new GameObject("SpawnPoints").AddComponent<SpawnPoints>();
 			points.spawnTransforms = new[] { SpawnPoint(points, "Spawn", new Vector3(50f, App.WaterLevel + 2f, 50f)) };
 			points.creatureSpawnTransforms = new[] { SpawnPoint(points, "CreatureSpawn", new Vector3(56f, App.WaterLevel + 2f, 56f)) };

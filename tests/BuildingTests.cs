@@ -15,7 +15,8 @@ namespace Tests
 		internal static Inventory Inv { get { return App.LocalPlayer.inventory; } }
 		internal static ChunkController Chunk() { return App.ChunkManager.ChunkControllerForChunk(App.ChunkManager.ModelStreamer.GetSceneAtPosition(App.LocalPlayer.transform.position)); }
 		internal static int Count(int itemId) { return Inv.inventoryItems.Where(x => x.ItemId == itemId).Sum(x => x.Instances); }
-		internal static void Look(float y) { Game.Do("axis \"Mouse Y\" " + y + " 0.5", 0.6f); }
+		// about 58 degrees up a unit, whatever the look sensitivity
+		internal static void Look(float y) { Game.Do("axis \"Mouse Y\" " + (y * 4f / App.Settings.LookSensitivity) + " 0.5", 0.6f); }
 		// tilts the view up or down onto the point, as a player moving the mouse would
 		internal static void LookAt(Vector3 point)
 		{
@@ -47,8 +48,7 @@ namespace Tests
 
 		internal static void ClickSlot(Component grid, Func<InventoryItem, bool> which)
 		{
-			grid.GetComponentsInChildren<InventorySlot>().First(x => which(x.Item)).thisButton.onClick.Invoke();
-			EngineLoop.RunSeconds(0.2f);
+			Game.Click(grid.GetComponentsInChildren<InventorySlot>().First(x => which(x.Item)), 0.2f);
 		}
 
 		internal static string[] ErrorsSince(int mark) { lock (Game.Errors) return Game.Errors.Skip(mark).ToArray(); }

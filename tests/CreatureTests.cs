@@ -261,6 +261,9 @@ namespace Tests
 			Object.FindObjectOfType<EditOrbTrigger>().SetEditModeActive(false);
 			Game.Until(() => c.ActiveState == CreatureController.ControllerState.AIControlled, 2f);
 			Assert.False(c.Creature.Frozen);
+			Game.Until(() => c.motor.Grounded, 5f);
+			Assert.False(c.motor.hoverMode);
+			Assert.InRange(c.Creature.rootBlock.transform.position.y, Ground(c.transform.position) + 1f, Ground(c.transform.position) + 2f);
 			Assert.Empty(Game.Errors);
 		}
 

@@ -109,22 +109,23 @@ namespace Tests
 			Game.NewGame("Creative");
 			int mark = Game.Errors.Count;
 			PlantTree();
-			GameObject pond = new GameObject("Pond");
-			pond.layer = LayerMask.NameToLayer("Water");
-			pond.transform.position = App.LocalPlayer.transform.position + Vector3.down * 0.7f - App.LocalPlayer.transform.forward * 0.5f;
-			BoxCollider water = pond.AddComponent<BoxCollider>();
-			water.isTrigger = true;
-			water.size = new Vector3(3f, 2f, 3f);
+			Transform player = App.LocalPlayer.transform;
+			Vector3 spawn = player.position;
+			// on the shore of the scene's lake, beside the spawn region, facing the water
+			player.position = new Vector3(spawn.x, spawn.y, 102f);
+			EngineLoop.RunSeconds(1f);
 
 			Equip(59);
 			Game.Do("key Mouse0", 0.5f);
 			Assert.Equal(0, Count(60));
-			Look(-1f);
+			LookAt(new Vector3(player.position.x, App.WaterLevel, 104.5f));
 			Game.Do("key Mouse0", 0.5f);
 			Assert.Equal(1, Count(60));
 			Assert.Equal(0, Count(59));
 
-			Look(1f);
+			player.position = spawn;
+			EngineLoop.RunSeconds(0.5f);
+			LookAt(Camera.main.transform.position + Vector3.forward * 10f);
 			Equip(28);
 			Game.Do("key Mouse1", 1.2f);
 			Assert.True(Burning(App.LocalPlayer));

@@ -47,6 +47,18 @@ namespace Tests
 
 		public static void Click(string path, float seconds = 0.5f) { Do("click " + Canvas + path, seconds); }
 
+		// the typed path of an object: a name that repeats among its active siblings takes its index, "Name[N]"
+		public static string PathOf(Transform t)
+		{
+			if (t.parent == null) return t.name;
+			int n = 0, index = 0;
+			foreach (Transform c in t.parent)
+				if (c.gameObject.activeSelf && c.name == t.name) { if (c == t) index = n; n++; }
+			return PathOf(t.parent) + "/" + t.name + (n > 1 ? "[" + index + "]" : "");
+		}
+
+		public static void Click(Component c, float seconds = 0.1f) { Do("click " + PathOf(c.transform), seconds); }
+
 		public static void Until(Func<bool> condition, float seconds)
 		{
 			for (float t = 0f; !condition(); t += 1f / 60f)

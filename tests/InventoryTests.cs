@@ -5,14 +5,13 @@ using jalbevik.creatures.client.ui;
 using jalbevik.creatures.entity;
 using jalbevik.creatures.items;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Tests
 {
 	public class InventoryTests
 	{
-		const int Wood = 30, Stick = 31, Stone = 32, Berry = 40, Wall = 20, Workbench = 24, Torch = 27, Leash = 52, Ball = 50;
+		const int Wood = 30, Stick = 31, Stone = 32, Berry = 40, Wall = 20, Workbench = 24, Torch = 27, Leash = 52, Ball = 50, Saddle = 10;
 
 		static PlayerController P { get { return App.LocalPlayer; } }
 		static Inventory Inv { get { return P.inventory; } }
@@ -27,13 +26,12 @@ namespace Tests
 			return grid.GetComponentsInChildren<InventorySlot>().FirstOrDefault(s => which(s.Item));
 		}
 
-		// a pointer click on the shown slot of the grid that holds the item
+		// a typed click on the shown slot of the grid that holds the item
 		static void Click(Component grid, Func<InventoryItem, bool> which)
 		{
 			InventorySlot slot = Find(grid, which);
 			Assert.NotNull(slot);
-			ExecuteEvents.Execute(slot.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
-			EngineLoop.RunSeconds(0.1f);
+			Game.Click(slot);
 		}
 		static void ClickSlot(int index) { Click(index <= Inventory.SlotHotbarEndIndex ? (Component)App.UI.Hotbar : App.UI.Inventory, i => i.SlotIndex == index); }
 		static void ClickCatalogue(int id) { Click(App.UI.Crafting, i => i.ItemId == id); }
@@ -219,6 +217,7 @@ namespace Tests
 			Assert.Equal("Toolbox", App.UI.Crafting.HeaderText.text);
 			Assert.Null(Find(App.UI.Crafting, i => i.ItemId == Stone));
 			Game.Click("Crafting/Filter/ItemButton");
+			Assert.NotNull(Find(App.UI.Crafting, i => i.ItemId == Saddle));
 			ClickCatalogue(Stone);
 			AssertItem(Cursor, Stone, 1);
 			ClickCatalogue(Stone);

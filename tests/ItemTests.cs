@@ -7,7 +7,6 @@ using jalbevik.creatures.entity;
 using jalbevik.creatures.entity.empathicintelligence;
 using jalbevik.creatures.items;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using Xunit;
 using State = jalbevik.creatures.entity.PlayerController.ControllerState;
 
@@ -77,12 +76,10 @@ namespace Tests
 		// the action is over and the arms layer has blended back, so the next press is taken
 		static void Idle() { Game.Until(() => P.ActiveState == State.Default && !Held.itemInUse && !P.animator.IsInTransition(1), 5f); }
 
-		// a pointer click on the grid's slot for that inventory index
+		// a typed click on the grid's slot for that inventory index
 		static void ClickSlot(Component grid, int index)
 		{
-			InventorySlot slot = grid.GetComponentsInChildren<InventorySlot>().First(x => x.Item.SlotIndex == index);
-			ExecuteEvents.Execute(slot.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
-			EngineLoop.RunSeconds(0.1f);
+			Game.Click(grid.GetComponentsInChildren<InventorySlot>().First(x => x.Item.SlotIndex == index));
 		}
 
 		static float Flat(Vector3 v) { return new Vector2(v.x, v.z).magnitude; }

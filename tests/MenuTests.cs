@@ -98,9 +98,10 @@ namespace Tests
 			Game.Click("InGameMenu/QuitButton", 0.1f);
 			Game.Until(() => Menu, 30f);
 
-			Game.Click("MainMenu/ContinueButton");
+			Assert.Equal(new[] { "Other", "Saved Game 1" }, MakeSaves("Other"));
 			Assert.False(Ui<Button>("LoadGameMenu/PlayButton").interactable);
-			Assert.Equal("Saved Game 1", SelectFirstRow());
+			Game.Click(UnityEngine.Object.FindObjectsOfType<SavedGamePanel>().Single(p => p.SavedGameName == "Saved Game 1"));
+			Assert.Equal("Saved Game 1", Ui<LoadGameMenu>("LoadGameMenu").SelectedSavedGame.SavedGameName);
 			Assert.True(Ui<Button>("LoadGameMenu/PlayButton").interactable && Ui<Button>("LoadGameMenu/DeleteButton").interactable);
 			Game.Click("LoadGameMenu/PlayButton", 0.1f);
 			Assert.Equal(GameUI.Window.LoadingScreen, App.UI.ActiveWindow);
@@ -165,7 +166,9 @@ namespace Tests
 			Game.Click("MainMenu/OptionsButton");
 			Assert.Equal(5f, Ui<Slider>("Options/LookSensitivitySlider").value);
 			Assert.Equal("Player", Ui<InputField>("Options/PlayerNameInputField").text);
-			Ui<Slider>("Options/LookSensitivitySlider").value = 8f;
+			Game.Do("click " + Game.Canvas + "Options/LookSensitivitySlider", 0.05f);
+			for (int i = 0; i < 3; i++) Game.Do("key RightArrow", 0.05f);
+			Game.Do("key LeftArrow", 0.05f);
 			Ui<Slider>("Options/SoundVolumeSlider").value = 0.25f;
 			foreach (string toggle in new[] { "InvertLook", "AutoPickup", "TutorialMode", "ShowCrosshair", "ShowHUD" })
 				Game.Do("click " + Game.Canvas + "Options/" + toggle + "Toggle", 0.05f);
@@ -173,8 +176,9 @@ namespace Tests
 
 			Restart();
 			Settings s = App.Settings;
-			Assert.Equal(new object[] { 8f, true, false, false, 0.25f, false, false, "Ada" },
-				new object[] { s.LookSensitivity, s.LookInverted, s.AutoPickup, s.TutorialMode, s.SoundVolume, s.ShowCrosshair, s.ShowHUD, s.PlayerName });
+			Assert.Equal(5f + 2 * 0.9f, s.LookSensitivity, 4);
+			Assert.Equal(new object[] { true, false, false, 0.25f, false, false, "Ada" },
+				new object[] { s.LookInverted, s.AutoPickup, s.TutorialMode, s.SoundVolume, s.ShowCrosshair, s.ShowHUD, s.PlayerName });
 			Assert.Equal(0.25f, MasterAudio.MasterVolumeLevel);
 			Game.Click("MainMenu/OptionsButton");
 			Assert.True(Ui<Toggle>("Options/InvertLookToggle").isOn && !Ui<Toggle>("Options/ShowHUDToggle").isOn);
@@ -190,6 +194,11 @@ namespace Tests
 			Game.Do("key W 1", 1.5f);
 			Assert.Equal(0, App.LocalPlayer.inventory.GetItemAtSlot(0).ItemId);
 			Assert.Single(App.ChunkManager.entities.OfType<ItemEntity>());
+
+			// first person: the mouse up turns the inverted view down, by half the sensitivity a frame
+			float pitch = cam.localEulerAngles.x;
+			Game.Do("axis \"Mouse Y\" 0.5 0", 0.1f);
+			Assert.Equal(0.5f * s.LookSensitivity / 2f, Mathf.DeltaAngle(pitch, cam.localEulerAngles.x), 3);
 			Assert.Empty(Game.Errors);
 		}
 

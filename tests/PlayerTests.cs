@@ -147,6 +147,29 @@ namespace Tests
 		}
 
 		[Fact]
+		public void WadesIntoTheLakeBesideTheSpawnAndDrownsStayingUnderInAdventure()
+		{
+			PlayerController p = OnGround("Adventure");
+			p.transform.position = new Vector3(p.transform.position.x, p.transform.position.y, 97f);
+			Game.Do("key W 8", 7f);
+			Assert.True(p.transform.position.z > 105f);
+			Assert.True(p.motor.hoverMode && p.animator.GetBool(PlayerController.treadingWaterBool));
+			Assert.False(p.animator.GetBool(PlayerController.underWaterBool));
+
+			Game.Do("key LeftShift 3", 0f);
+			Game.Until(() => p.animator.GetBool(PlayerController.underWaterBool), 3f);
+			Game.Do("wait 0", 19.5f);
+			Assert.Equal(100f, p.Health);
+			Game.Do("wait 0", 2f);
+			Assert.InRange(p.Health, 70f, 90f);
+			Game.Do("key Space 3", 3.5f);
+			float health = p.Health;
+			Game.Do("wait 0", 3f);
+			Assert.True(p.Health >= health);
+			Assert.Empty(Game.Errors);
+		}
+
+		[Fact]
 		public void HungerDrainsInAdventureAndAnEmptyStomachStopsSprinting()
 		{
 			PlayerController p = OnGround("Adventure");

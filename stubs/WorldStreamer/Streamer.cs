@@ -4,9 +4,11 @@
 // deloadingRange, firing ChunkLoaded / ChunkUnloaded. Regions exist inside the collection's limits, and outside them
 // only with GenerateChunksIfNotFound. There are no split scenes here: a region's sceneGo is an empty holder, and for
 // a Streamer with terrainTiles a flat blank terrain tile (Terrain + TerrainCollider, layer "Terrain") whose surface
-// lies terrainHeightAboveWater above App.WaterLevel. GetSceneAtPosition gives the region last loaded at a position (an
-// unloaded one stays mapped, so the game can still sort out what lay in it), null where none was. WorldMover: no
-// floating origin here, the world is never shifted and currentMove stays zero.
+// lies terrainHeightAboveWater above App.WaterLevel, except in the lake region (LakeX, LakeZ) beside the spawn region
+// on its +z side: from that surface at its border its ground slopes down over LakeShore metres to LakeDepth below
+// App.WaterLevel (the Game scene holds the water surface over it). GetSceneAtPosition gives the region last loaded at
+// a position (an unloaded one stays mapped, so the game can still sort out what lay in it), null where none was.
+// WorldMover: no floating origin here, the world is never shifted and currentMove stays zero.
 using System;
 using System.Collections.Generic;
 using jalbevik.creatures;
@@ -29,6 +31,8 @@ public class SceneSplit
 public class Streamer : MonoBehaviour
 {
 	public const string STREAMERTAG = "SceneStreamer";
+	public const int LakeX = 0, LakeZ = 1;
+	public const float LakeDepth = 4f, LakeShore = 15f;
 
 	public SceneCollection sceneCollection = new SceneCollection();
 	public Vector3 loadingRange = new Vector3(1, 0, 1);
@@ -108,7 +112,7 @@ public class Streamer : MonoBehaviour
 		s.sceneGo = new GameObject(s.sceneName);
 		s.sceneGo.transform.SetParent(transform, false);
 		s.sceneGo.transform.position = new Vector3(x * sceneCollection.xSize, 0f, z * sceneCollection.zSize);
-		if (terrainTiles) AddTerrain(s.sceneGo);
+		if (terrainTiles) AddTerrain(s.sceneGo, x == LakeX && z == LakeZ);
 		loaded[Key(x, z)] = cells[Key(x, z)] = s;
 		if (ChunkLoaded != null) ChunkLoaded(s);
 	}
@@ -120,17 +124,21 @@ public class Streamer : MonoBehaviour
 		Destroy(s.sceneGo);
 	}
 
-	void AddTerrain(GameObject holder)
+	void AddTerrain(GameObject holder, bool lake)
 	{
 		const int resolution = 33;
-		float surface = App.WaterLevel + terrainHeightAboveWater;
+		float surface = App.WaterLevel + terrainHeightAboveWater, bottom = App.WaterLevel - LakeDepth;
 		TerrainData data = new TerrainData();
 		data.heightmapResolution = resolution;
 		data.size = new Vector3(sceneCollection.xSize, Mathf.Max(sceneCollection.ySize, surface * 2f), sceneCollection.zSize);
 		float[,] heights = new float[resolution, resolution];
 		for (int i = 0; i < resolution; i++)
 			for (int j = 0; j < resolution; j++)
-				heights[i, j] = surface / data.size.y;
+			{
+				// metres to the nearest border of the region
+				float shore = Mathf.Min(Mathf.Min(i, resolution - 1 - i) * data.size.z, Mathf.Min(j, resolution - 1 - j) * data.size.x) / (resolution - 1);
+				heights[i, j] = (lake ? Mathf.Lerp(surface, bottom, shore / LakeShore) : surface) / data.size.y;
+			}
 		data.SetHeights(0, 0, heights);
 
 		GameObject tile = new GameObject("Terrain");

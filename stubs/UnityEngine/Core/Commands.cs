@@ -1,4 +1,5 @@
 // Stand-in for screen, keyboard and mouse: typed commands, one a line (wait, key, axis, mouse, tree, show, quit; others registered).
+// Paths name active objects from a root, "Name[N]" the N-th of same-named siblings.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -59,40 +60,49 @@ namespace UnityEngine
 			catch (Exception e) { Out("Command failed: " + line + ": " + e.Message); }
 		}
 
-		// "Root/Child/Grandchild" among active objects
+		// "Root/Child/Grandchild" among active objects; a segment "Name[N]" is the N-th active object of that name
+		// among its siblings, counted from 0 in hierarchy order, and a plain name the first that leads on
 		public static GameObject FindByPath(string path)
 		{
-			string[] parts = path.Trim('/').Split('/');
-			foreach (Transform root in Transform.s_Roots.ToArray())
-			{
-				if (root.m_GameObject.name != parts[0] || !root.m_GameObject.activeInHierarchy) continue;
-				Transform t = Walk(root, parts, 1);
-				if (t != null) return t.m_GameObject;
-			}
-			return null;
+			Transform t = Walk(Transform.s_Roots, path.Trim('/').Split('/'), 0);
+			return t != null ? t.m_GameObject : null;
 		}
-		static Transform Walk(Transform t, string[] parts, int i)
+		static Transform Walk(List<Transform> siblings, string[] parts, int i)
 		{
-			if (i == parts.Length) return t;
-			foreach (Transform c in t.m_Children)
-				if (c.m_GameObject.name == parts[i] && c.m_GameObject.m_ActiveSelf)
-				{
-					Transform r = Walk(c, parts, i + 1);
-					if (r != null) return r;
-				}
+			string name = parts[i];
+			int index = -1, open = name.LastIndexOf('[');
+			if (name.EndsWith("]") && open > 0 && int.TryParse(name.Substring(open + 1, name.Length - open - 2), NumberStyles.None, CultureInfo.InvariantCulture, out index))
+				name = name.Substring(0, open);
+			else
+				index = -1;
+			int n = 0;
+			foreach (Transform c in siblings.ToArray())
+			{
+				if (c.m_GameObject.name != name || !c.m_GameObject.m_ActiveSelf || (index >= 0 && n++ != index)) continue;
+				Transform r = i + 1 == parts.Length ? c : Walk(c.m_Children, parts, i + 1);
+				if (r != null || index >= 0) return r;
+			}
 			return null;
 		}
 
 		static void Tree(string path)
 		{
-			if (path == null) { foreach (Transform r in Transform.s_Roots.ToArray()) if (r.m_GameObject.m_ActiveSelf) Tree(r, 0); return; }
+			if (path == null) { Tree(Transform.s_Roots, 0); return; }
 			GameObject go = FindByPath(path);
-			if (go == null) Out("No active object at " + path); else Tree(go.m_Transform, 0);
+			if (go == null) Out("No active object at " + path);
+			else { Out(go.name); Tree(go.m_Transform.m_Children, 1); }
 		}
-		static void Tree(Transform t, int depth)
+		// a name that repeats among the active siblings gets its index, as a path takes it
+		static void Tree(List<Transform> siblings, int depth)
 		{
-			Out(new string(' ', depth * 2) + t.m_GameObject.name);
-			foreach (Transform c in t.m_Children) if (c.m_GameObject.m_ActiveSelf) Tree(c, depth + 1);
+			List<Transform> active = siblings.FindAll(c => c.m_GameObject.m_ActiveSelf);
+			foreach (Transform c in active)
+			{
+				string name = c.m_GameObject.name;
+				List<Transform> same = active.FindAll(x => x.m_GameObject.name == name);
+				Out(new string(' ', depth * 2) + name + (same.Count > 1 ? "[" + same.IndexOf(c) + "]" : ""));
+				Tree(c.m_Children, depth + 1);
+			}
 		}
 
 		static void Show(string path)

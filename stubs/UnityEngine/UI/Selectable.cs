@@ -1,5 +1,6 @@
 // Stand-in for Unity's UnityEngine.UI controls: Selectable (interactable, colors), Button, Toggle, Slider,
-// InputField and Scrollbar. They hold their values and raise their events when pointer events reach them.
+// InputField and Scrollbar. They hold their values and raise their events when pointer events reach them; a
+// selected Slider also steps with the arrow keys.
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -97,6 +98,19 @@ namespace UnityEngine.UI
 		public float minValue { get { return m_MinValue; } set { m_MinValue = value; Set(m_Value); } }
 		public float maxValue { get { return m_MaxValue; } set { m_MaxValue = value; Set(m_Value); } }
 		public virtual float value { get { return wholeNumbers ? Mathf.Round(m_Value) : m_Value; } set { Set(value); } }
+
+		// While it is the selected object (a click selects it), the arrow keys step it as the input module's move
+		// events do: Right/Up raise, Left/Down lower, by 1 with whole numbers, else by a tenth of the range.
+		void Update()
+		{
+			if (EventSystem.current == null || EventSystem.current.currentSelectedGameObject != gameObject || !IsInteractable())
+				return;
+			float step = wholeNumbers ? 1f : (m_MaxValue - m_MinValue) * 0.1f;
+			if (Input.GetKeyDown(KeyCode.RightArrow) || Input.GetKeyDown(KeyCode.UpArrow))
+				Set(value + step);
+			if (Input.GetKeyDown(KeyCode.LeftArrow) || Input.GetKeyDown(KeyCode.DownArrow))
+				Set(value - step);
+		}
 
 		void Set(float input)
 		{

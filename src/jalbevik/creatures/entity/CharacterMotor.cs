@@ -182,9 +182,14 @@ namespace jalbevik.creatures.entity
 			activePlatform = null;
 		}
 
+		// Turning it off also ends a hover, so a character let go from hovering falls.
 		public void SetHoverWhenJump(bool hoverWhenJump)
 		{
 			this.hoverWhenJump = hoverWhenJump;
+			if (!hoverWhenJump)
+			{
+				hoverMode = false;
+			}
 		}
 	}
 }

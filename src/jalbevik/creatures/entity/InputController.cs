@@ -1,10 +1,11 @@
 /*
  * Turns the local player's keyboard and mouse into its ControllerCommand every frame; it starts
  * disabled and EntityFactory enables it for the local player only. W, A, S and D move (relative to
- * the player in first person, to the camera otherwise), the mouse looks, Space jumps or rises,
- * Left Shift sprints or sinks, E interacts, I toggles the inventory, Q drops, the mouse buttons use
- * the equipped item and the number keys or scroll wheel pick the hotbar slot. Game keys count only
- * while the in-game HUD is the active window, and item buttons only while the cursor is locked.
+ * the player in first person, to the camera otherwise), the mouse looks (in first person with the
+ * look options), Space jumps or rises, Left Shift sprints or sinks, E interacts, I toggles the
+ * inventory, Q drops, the mouse buttons use the equipped item and the number keys or scroll wheel
+ * pick the hotbar slot. Game keys count only while the in-game HUD is the active window, and item
+ * buttons only while the cursor is locked.
  * Presses are only set here: the controller clears them once its physics step has read them.
  */
 using UnityEngine;
@@ -41,6 +42,9 @@ namespace jalbevik.creatures.entity
 				command.moveInput = Vector3.ClampMagnitude(move, 1f);
 				if (locked)
 				{
+					// The look options on the scale FreeLookCam gives them: half the sensitivity, pitch flipped when inverted.
+					App.Cam.mouseLook.XSensitivity = App.Settings.LookSensitivity / 2f;
+					App.Cam.mouseLook.YSensitivity = App.Settings.LookSensitivity / 2f * (App.Settings.LookInverted ? -1f : 1f);
 					command.rotation = App.Cam.MouseLook();
 				}
 			}
