@@ -131,7 +131,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void FurnaceRoastsBerries()
+		public void FurnaceRoastsBerriesUntilThePlayerWalksAway()
 		{
 			Game.NewGame("Adventure");
 			Inv.PickUpItem(40, 10f);
@@ -145,6 +145,13 @@ namespace Tests
 			ClickSlot(App.UI.Crafting, x => x.ItemId == 41);
 			Assert.Equal(41, Inv.cursorItem.ItemId);
 			Assert.Equal(0, Count(40));
+
+			App.LocalPlayer.transform.position += new Vector3(5f, 0f, 0f);
+			EngineLoop.RunSeconds(1f);
+			Assert.False(App.UI.Inventory.Visible);
+			Game.Do("key I");
+			Assert.True(App.UI.Inventory.Visible);
+			Assert.Equal(ItemRecipeDefinition.RequiredCraftingStructure.None, App.UI.Crafting.ActiveMode);
 		}
 
 		[Fact]

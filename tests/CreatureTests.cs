@@ -104,6 +104,28 @@ namespace Tests
 		}
 
 		[Fact]
+		public void ACreatureGoesOnActingOnItsTreeAfterAnEggBesideItBreaks()
+		{
+			Game.NewGame("Creative");
+			App.GlobalRPC.AddCreature(Player + Vector3.forward * 26f + Vector3.up * 2f);
+			CreatureController c = Wait(x => true);
+			EggEntity egg = null;
+			App.EntityFactory.InstantiateEgg(c.transform.position + Vector3.right * 2f, Quaternion.identity, c.Creature.rootBlock.Model, c.EmpathicHash, e => egg = e);
+			Game.Until(() => egg != null && c.sensing.Targets.Contains(egg), 2f);
+
+			App.GlobalRPC.DamageEntity(egg, App.LocalPlayer, 30f);
+			Game.Until(() => egg == null, 2f);
+			EngineLoop.RunSeconds(1f);
+			App.GlobalRPC.DamageEntity(c, App.LocalPlayer, 1f);
+			Vector3 from = c.transform.position;
+			EngineLoop.RunSeconds(2f);
+
+			Assert.Equal(Emotion.Scared, c.ai.CurrentEmotion);
+			Assert.True(Vector3.Distance(from, Player) + 5f < Vector3.Distance(c.transform.position, Player));
+			Assert.Empty(Game.Errors);
+		}
+
+		[Fact]
 		public void ACreatureDefendsItsEggByPursuingAndBitingThePlayer()
 		{
 			Game.NewGame("Creative");

@@ -232,12 +232,12 @@ namespace jalbevik.creatures.entity
             return targets.Contains(target);
         }
         /// <summary>
-        /// Repeats Remove until it returns false, which clears every null entry from both lists.
+        /// Clears every null or destroyed entry from both lists (a destroyed collider gets no OnTriggerExit).
         /// </summary>
         void RemoveNulls()
         {
-            while (targets.Remove(null)) { };
-            while (touchedTargets.Remove(null)) { };
+            targets.RemoveAll(utility.ObjectUtility.IsNullOrDestroyed);
+            touchedTargets.RemoveAll(utility.ObjectUtility.IsNullOrDestroyed);
         }
 
         /// <summary>

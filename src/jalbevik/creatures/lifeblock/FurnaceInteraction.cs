@@ -65,7 +65,7 @@ public class FurnaceInteraction : LifeBlockHelper, IInteraction
 			// Checked every frame; 3 units is the furthest the player may stand from the furnace.
 			if (Vector3.Distance(transform.position, sender.NetworkedObject.transform.position) > 3)
 			{
-				App.UI.Inventory.Dismiss();
+				App.UI.Inventory.Dismiss(false);
 			}
 
 			yield return null;

@@ -1718,13 +1718,13 @@ namespace jalbevik.creatures.lifeblock
         static Action<ItemEntity> rc;
         
         /// <summary>
-        /// Removes every null entry first, then sorts the list in place by squared distance from
+        /// Removes every null or destroyed entry first, then sorts the list in place by squared distance from
         /// each block's body to the position, nearest first. Squared distances give the same order
         /// without taking square roots.
         /// </summary>
         public static void SortLifeblocksByDistance(ref List<LifeBlock> targetBlocks, Vector3 position)
         {
-            while (targetBlocks.Remove(null)){};
+            targetBlocks.RemoveAll(utility.ObjectUtility.IsNullOrDestroyed);
             targetBlocks.Sort(
                 (LifeBlock t1, LifeBlock t2) => {
                 var sqrMagnitude = (t1.bodyTransform.position - position).sqrMagnitude;
