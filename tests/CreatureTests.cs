@@ -3,6 +3,7 @@ using com.jalbevik.practicalik;
 using jalbevik.creatures;
 using jalbevik.creatures.ai;
 using jalbevik.creatures.entity;
+using jalbevik.creatures.entity.empathicintelligence;
 using jalbevik.creatures.lifeblock;
 using UnityEngine;
 using Xunit;
@@ -13,7 +14,7 @@ namespace Tests
 {
 	public class CreatureTests
 	{
-		const int MouthId = 4, SaddleId = 20;
+		const int MouthId = 4, SaddleId = 20, Ball = 50, Whistle = 54;
 
 		internal static Vector3 Player { get { return App.LocalPlayer.transform.position; } }
 
@@ -122,6 +123,79 @@ namespace Tests
 
 			Assert.Equal(Emotion.Scared, c.ai.CurrentEmotion);
 			Assert.True(Vector3.Distance(from, Player) + 5f < Vector3.Distance(c.transform.position, Player));
+			Assert.Empty(Game.Errors);
+		}
+
+		// a strong creature beside the player, befriended as by petting and called with one whistle, so that the
+		// player holds its command
+		static CreatureController Friend()
+		{
+			CreatureController c = BuildStrong(Player + new Vector3(4f, 0f, 2f));
+			c.empathicIntelligence.AddInteraction(App.LocalPlayer, InteractionType.PetByEntity, EmpathicIntelligence.PetWeight * 20);
+			BuildingTests.Equip(Whistle);
+			Game.Do("key Mouse0", 1.5f);
+			Assert.Equal(CreatureAI.AICommand.Follow, c.ai.ActiveCommand);
+			return c;
+		}
+
+		static float Flat(Vector3 a, Vector3 b) { a.y = b.y; return Vector3.Distance(a, b); }
+
+		// two quick whistles while looking at the ground ahead: Go To there
+		static void WhistleTwiceAtTheGroundAhead()
+		{
+			BuildingTests.Look(-0.15f);
+			Game.Do("key Mouse0", 0.1f);
+			Game.Do("key Mouse0", 1.2f);
+		}
+
+		[Fact]
+		public void AFriendWhistledAtTwiceWalksToThePointInViewAndStaysThere()
+		{
+			Game.NewGame("Creative");
+			CreatureController c = Friend();
+
+			WhistleTwiceAtTheGroundAhead();
+			Assert.Equal(CreatureAI.AICommand.GotoPosition, c.ai.ActiveCommand);
+			Vector3 point = c.ai.CommandPosition;
+			Assert.InRange(Flat(point, Player), 5f, 20f);
+			Assert.Equal(Ground(point), point.y, 1);
+
+			Game.Until(() => Flat(c.transform.position, point) < 2.5f, 15f);
+			EngineLoop.RunSeconds(4f);
+			Assert.True(Flat(c.transform.position, point) < 2.5f, "at " + c.transform.position + " sent to " + point);
+			Assert.Empty(Game.Errors);
+		}
+
+		[Fact]
+		public void AFriendWhistledAtABallWithMouse1FetchesIt()
+		{
+			Game.NewGame("Creative");
+			CreatureController c = Friend();
+			WhistleTwiceAtTheGroundAhead();
+			Game.Until(() => Flat(c.transform.position, c.ai.CommandPosition) < 2.5f, 15f);
+
+			Game.Do("key D 2", 2f);
+			BuildingTests.Look(0.15f);
+			BuildingTests.Equip(Ball);
+			Game.Do("key Mouse0", 3f);
+			ItemEntity ball = Object.FindObjectsOfType<ItemEntity>().Single();
+			int fetched = jalbevik.Analytics.ballRetrievedCount;
+			BuildingTests.Equip(Whistle);
+			for (int i = 0; i < 2; i++)
+			{
+				Vector3 ahead = Camera.main.transform.forward, d = ball.transform.position - Player;
+				ahead.y = d.y = 0f;
+				Game.Do("axis \"Mouse X\" " + (Vector3.SignedAngle(ahead, d, Vector3.up) / 58f * 4f / App.Settings.LookSensitivity) + " 0.5", 0.6f);
+			}
+			BuildingTests.LookAt(ball.transform.position);
+			Game.Do("key Mouse1", 1f);
+			Assert.Equal(CreatureAI.AICommand.InteractWithEntity, c.ai.ActiveCommand);
+			Assert.Same(ball, c.ai.CommandInteractionEntity);
+
+			Game.Until(() => ball == null, 15f);
+			Assert.Equal(fetched + 1, jalbevik.Analytics.ballRetrievedCount);
+			Assert.Contains(c.inventory.inventoryItems, x => x.ItemId == Ball);
+			Game.Until(() => c.ai.CurrentEmotion == Emotion.Happy, 3f);
 			Assert.Empty(Game.Errors);
 		}
 
