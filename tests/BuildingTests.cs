@@ -15,8 +15,10 @@ namespace Tests
 		internal static Inventory Inv { get { return App.LocalPlayer.inventory; } }
 		internal static ChunkController Chunk() { return App.ChunkManager.ChunkControllerForChunk(App.ChunkManager.ModelStreamer.GetSceneAtPosition(App.LocalPlayer.transform.position)); }
 		internal static int Count(int itemId) { return Inv.inventoryItems.Where(x => x.ItemId == itemId).Sum(x => x.Instances); }
-		// about 58 degrees up a unit, whatever the look sensitivity
-		internal static void Look(float y) { Game.Do("axis \"Mouse Y\" " + (y * 4f / App.Settings.LookSensitivity) + " 0.5", 0.6f); }
+		// about 58 degrees up (Look) or right (Turn) a unit, whatever the look sensitivity
+		internal static void Look(float y) { Mouse("Mouse Y", y); }
+		internal static void Turn(float x) { Mouse("Mouse X", x); }
+		static void Mouse(string axis, float units) { Game.Do("axis \"" + axis + "\" " + (units * 4f / App.Settings.LookSensitivity) + " 0.5", 0.6f); }
 		// tilts the view up or down onto the point, as a player moving the mouse would
 		internal static void LookAt(Vector3 point)
 		{

@@ -185,7 +185,7 @@ namespace Tests
 			{
 				Vector3 ahead = Camera.main.transform.forward, d = ball.transform.position - Player;
 				ahead.y = d.y = 0f;
-				Game.Do("axis \"Mouse X\" " + (Vector3.SignedAngle(ahead, d, Vector3.up) / 58f * 4f / App.Settings.LookSensitivity) + " 0.5", 0.6f);
+				BuildingTests.Turn(Vector3.SignedAngle(ahead, d, Vector3.up) / 58f);
 			}
 			BuildingTests.LookAt(ball.transform.position);
 			Game.Do("key Mouse1", 1f);
