@@ -14,7 +14,7 @@ namespace Tests
 {
 	public class CreatureTests
 	{
-		const int MouthId = 4, SaddleId = 20, Ball = 50, Whistle = 54;
+		const int BodyId = 2, EyeId = 3, MouthId = 4, LegId = 5, SaddleId = 20, Berry = 40, Ball = 50, Whistle = 54;
 
 		internal static Vector3 Player { get { return App.LocalPlayer.transform.position; } }
 
@@ -242,6 +242,44 @@ namespace Tests
 			Assert.Empty(Game.Errors);
 		}
 
+		// Body, Eye, two Mouths and two Legs put on the body's bottom face, as the edit orb adds them: a leg
+		// on the bottom turns to the side (GeneBeam.ReorientateLimb) and gets its thigh, calf and foot
+		internal static CreatureController OrbBuilt(Vector3 at)
+		{
+			LifeBlockModel body = new LifeBlockModel(BodyId);
+			new LifeBlockModel(EyeId).AttachToParent(body, Orientation.Forward, 0, new Vector3(0f, 0.33f, 0.75f));
+			foreach (float x in new[] { -0.33f, 0.33f })
+			{
+				new LifeBlockModel(MouthId).AttachToParent(body, Orientation.Forward, 0, new Vector3(x, -0.33f, 0.75f));
+				LifeBlockModel leg = new LifeBlockModel(LegId);
+				leg.AttachToParent(body, x < 0 ? Orientation.Left : Orientation.Right, 0, new Vector3(x, -0.75f, 0f));
+				for (byte node = 0; node < 3; node++) new LifeBlockModel(LegId + 1 + node).AttachToParent(leg, Orientation.Forward, 0, Vector3.zero, node);
+			}
+			App.EntityFactory.AddCreature(body, at, true);
+			return Wait(x => x.Creature.blocks.Count == 12);
+		}
+
+		[Fact]
+		public void ABerryThrownBesideACreatureIsEatenAndFeedsIt()
+		{
+			Game.NewGame("Creative");
+			CreatureController c = OrbBuilt(Player + new Vector3(3f, 0f, 9f));
+			float max = c.attributeSystem.GetMaxValue(AttributeSystem.AttributeType.Energy);
+			c.attributeSystem.SetValue(AttributeSystem.AttributeType.Energy, max * 0.5f);
+			int fed = App.LocalPlayer.playerAnalytics.fedCreatureCount;
+
+			BuildingTests.Equip(Berry);
+			BuildingTests.Look(-0.1f);
+			Game.Do("key Mouse0", 0.5f);
+			ItemEntity berry = Object.FindObjectsOfType<ItemEntity>().Single();
+			Game.Until(() => berry == null, 10f);
+
+			Assert.True(c.attributeSystem.GetValue(AttributeSystem.AttributeType.Energy) > max * 0.75f);
+			Assert.True(App.LocalPlayer.playerAnalytics.fedCreatureCount > fed);
+			Assert.True(c.empathicIntelligence.FriendIndex(App.LocalPlayer) > 0f);
+			Assert.Empty(Game.Errors);
+		}
+
 		[Fact]
 		public void ThePlayerRidesATameCreatureBySaddle()
 		{
@@ -358,6 +396,7 @@ namespace Tests
 			Game.Until(() => c.ActiveState == CreatureController.ControllerState.AIControlled, 2f);
 			Assert.False(c.Creature.Frozen);
 			Game.Until(() => c.motor.Grounded, 5f);
+			EngineLoop.RunSeconds(1f);
 			Assert.False(c.motor.hoverMode);
 			Assert.InRange(c.Creature.rootBlock.transform.position.y, Ground(c.transform.position) + 1f, Ground(c.transform.position) + 2f);
 			Assert.Empty(Game.Errors);
