@@ -244,7 +244,7 @@ namespace Tests
 
 		// Body, Eye, two Mouths and two Legs put on the body's bottom face, as the edit orb adds them: a leg
 		// on the bottom turns to the side (GeneBeam.ReorientateLimb) and gets its thigh, calf and foot
-		internal static CreatureController OrbBuilt(Vector3 at)
+		static CreatureController OrbBuilt(Vector3 at)
 		{
 			LifeBlockModel body = new LifeBlockModel(BodyId);
 			new LifeBlockModel(EyeId).AttachToParent(body, Orientation.Forward, 0, new Vector3(0f, 0.33f, 0.75f));
