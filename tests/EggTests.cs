@@ -27,7 +27,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void AHappyCreatureLaysAnEggOfItsKind()
+		public void AHappyCreatureLaysAnEggOfItsKindThatHatchesIntoACreatureOfItsOwn()
 		{
 			Game.NewGame("Creative");
 			CreatureController c = CreatureTests.BuildStrong(Player + Vector3.forward * 4f);
@@ -45,6 +45,15 @@ namespace Tests
 			Assert.InRange(egg.hatchTime, 300f, 540f);
 			EngineLoop.RunSeconds(1f);
 			Assert.Single(Object.FindObjectsOfType<EggEntity>());
+
+			egg.timeSpentNear = egg.hatchTime;
+			Game.Until(() => egg == null, 12f);
+			CreatureController young = CreatureTests.Wait(x => x != c);
+			int blocks = c.Creature.blocks.Count;
+			App.GlobalRPC.DamageEntity(c, App.LocalPlayer, 1000f);
+			Game.Until(() => c == null, 5f);
+			EngineLoop.RunSeconds(1f);
+			Assert.Equal((blocks, CreatureController.ControllerState.AIControlled), (young.Creature.blocks.Count, young.ActiveState));
 			Assert.Empty(Game.Errors);
 		}
 

@@ -1,6 +1,7 @@
 /*
- * Spawns one egg at the creature's position with no rotation, built from its root block model and
- * carrying its empathic hash, and succeeds on the same tick, so each run lays exactly one egg.
+ * Spawns one egg at the creature's position with no rotation, built from a copy of its root block model
+ * (so the hatchling shares no blocks with its parent) and carrying its empathic hash, and succeeds on
+ * the same tick, so each run lays exactly one egg.
  */
 using UnityEngine;
 using BehaviorDesigner.Runtime;
@@ -24,7 +25,7 @@ namespace jalbevik.creatures.ai
 
 		public override TaskStatus OnUpdate()
 		{
-			App.EntityFactory.InstantiateEgg(controller.transform.position, Quaternion.identity, controller.Creature.rootBlock.Model, controller.EmpathicHash, null);
+			App.EntityFactory.InstantiateEgg(controller.transform.position, Quaternion.identity, LifeBlockModel.Deserialize(LifeBlockModel.Serialize(controller.Creature.rootBlock.Model)), controller.EmpathicHash, null);
 			return TaskStatus.Success;
 		}
 	}
