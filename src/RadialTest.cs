@@ -21,10 +21,13 @@ public class RadialTest : MonoBehaviour {
 
 		float step= 1;
 
-		private void FixedUpdate() {
+		private void Update() {
 
 			if (Input.GetKeyDown(KeyCode.Alpha9))step= step + 0.1f;
 			if (Input.GetKeyDown(KeyCode.Alpha0))step= step - 0.1f;
+		}
+
+		private void FixedUpdate() {
 
 			float y= Mathf.Cos(step);
 			// Example: step 1 gives cos(1) ≈ 0.540, then cos(0.540π) ≈ -0.126.
