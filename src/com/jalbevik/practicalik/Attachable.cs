@@ -101,6 +101,7 @@ public class Attachable : MonoBehaviour {
 					}
 					parent = p.Parent;
 				}
+				p.AddImpulse (amount);
 			} else {
 				p.AddImpulse (amount);
 			}
@@ -243,7 +244,7 @@ public class Attachable : MonoBehaviour {
 
 
 
-			o.CalculateAttachmentAttributes(f.gameObject);
+			Relink(o, f.gameObject);
 		
 		}
 
@@ -255,9 +256,24 @@ public class Attachable : MonoBehaviour {
 
 		transform.position = previousRoot.transform.position - previousRoot.transform.forward;
 
-		CalculateAttachmentAttributes(previousRoot);
+		Relink(this, previousRoot);
 		AttachManager.Run();
 		
+	}
+
+	private void Relink(Attachable o, GameObject newParent) {
+		Attachable oldParent = o.Parent != null ? o.Parent.GetComponent<Attachable> () : null;
+		if (oldParent != null && oldParent.Children != null) {
+			oldParent.Children.Remove (o);
+		}
+		Attachable np = newParent != null ? newParent.GetComponent<Attachable> () : null;
+		if (np != null) {
+			if (np.Children == null) {
+				np.Children = new List<Attachable> ();
+			}
+			np.Children.Add (o);
+		}
+		o.CalculateAttachmentAttributes (newParent);
 	}
 
 	//Finds the closest ancestor that has an attachable manager and attaches it to this attachment.
@@ -278,6 +294,8 @@ public class Attachable : MonoBehaviour {
 				parentObject = parentObject.transform.parent.gameObject;
 			} else if( parentObject.GetComponent<Attachable>() != null) {
 				parentObject = parentObject.GetComponent<Attachable>().Parent;
+			} else {
+				parentObject = null;
 			}
 		}
 
