@@ -59,6 +59,8 @@ namespace com.jalbevik.practicalik{
 					} else {
 						if (o.GetComponent<Attachable> () != null) {
 							o = o.GetComponent<Attachable> ().Parent;
+						} else {
+							break;
 						}
 					}
 				}
