@@ -52,7 +52,7 @@ namespace com.jalbevik.practicalik{
 				if (relative.y < dist) {
 					if (limb.GetComponent<BaseLimb>() == null) {
 						closest = limb;
-						Vector3 localRelative = this.SpringBed.transform.InverseTransformPoint(limb.transform.position);
+						Vector3 localRelative = this.SpringBed.SpringCentronObject.transform.InverseTransformPoint(limb.transform.position);
 						dist = localRelative.y;
 						Debug.Log ("ATTACH Y " + limb.transform.position.y + " " + limb.transform.gameObject.name);
 					}
