@@ -15,8 +15,12 @@ namespace com.jalbevik.practicalik{
 		public Transform EyeballTransform;
 		public Transform EyeForward;
 		private void Awake(){
-			EyeballTransform = transform;
-			EyeForward = transform;
+			if (EyeballTransform == null) {
+				EyeballTransform = transform;
+			}
+			if (EyeForward == null) {
+				EyeForward = transform;
+			}
 		}
 		public override void UpdateSelf(int skipFrameFactor){
 			if (this.IsKinematic) {
@@ -37,8 +41,8 @@ namespace com.jalbevik.practicalik{
 			// toward its current position. At 1 it sits on the attach point.
 			transform.position = Vector3.Lerp (parentDesiredPosition - dir.normalized * this.AttachNormalMultiplier*1, Parent.transform.position + Parent.transform.TransformVector (this.LocalOffsetFromParent),
 				Rigidity+RigidityModifyer);
-			// Awake points EyeballTransform at this transform, so this branch runs only after
-			// EyeballTransform is set to a different transform.
+			// Awake points an unassigned EyeballTransform at this transform, so this branch runs only
+			// when EyeballTransform is a different transform.
 			if (EyeballTransform != transform) {
 				Quaternion targetRotation = Quaternion.LookRotation (-dir, Vector3.up);
 				Quaternion jointRotation = Quaternion.Lerp (targetRotation, 
