@@ -66,6 +66,8 @@ namespace com.jalbevik.practicalik
                     {
                         if (cObj.GetComponent<Draggable>() != null)
                             cObj = cObj.GetComponent<Draggable>().Parent;
+                        else
+                            cObj = null;
                     }
                     else
                     {
