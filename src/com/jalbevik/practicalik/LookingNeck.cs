@@ -79,7 +79,7 @@ namespace com.jalbevik.practicalik
 
                 prevAttachable = current;
 
-                current = current.Parent.GetComponent<Attachable>();
+                current = current.Parent != null ? current.Parent.GetComponent<Attachable>() : null;
 
             }
         }
@@ -172,7 +172,7 @@ namespace com.jalbevik.practicalik
                     if (cr.IsVoxel == false)
                     {
                         depth += 1;
-                        if (cr.Parent.GetComponent<Draggable>() != null && cr.Parent.GetComponent<Draggable>().IsVoxel)
+                        if (cr.Parent != null && cr.Parent.GetComponent<Draggable>() != null && cr.Parent.GetComponent<Draggable>().IsVoxel)
                         {
                             //add the last voxel to the depth check as well
                             dep.Add(cr);
@@ -183,7 +183,7 @@ namespace com.jalbevik.practicalik
                         }
                     }
                     dep.Add(cr);
-                    cr = cr.Parent.GetComponent<Attachable>();
+                    cr = cr.Parent != null ? cr.Parent.GetComponent<Attachable>() : null;
 
                 }
             }
@@ -355,10 +355,6 @@ namespace com.jalbevik.practicalik
                         float angleTo = Vector3.Angle(nodeObj.transform.forward, dirToParent);
 
 
-                        if (lerpPower > 0.5f)
-                            lerpPower = 0.5f;
-
-
                         // The head's blend weight follows its angle to the aim direction. For
                         // example, 20 degrees gives lerpPower 0.5 and a blend of 0.225, and 40
                         // degrees gives 1 and 0.45. Vector3.Lerp caps the weight at 1, which is
@@ -367,6 +363,9 @@ namespace com.jalbevik.practicalik
 
                         nodeObj.Target = Vector3.Lerp(nodeObj.Target, (lastTarget - nodeObj.transform.position) * 1, lerpPower * 0.45f
                             );
+
+                        if (lerpPower > 0.5f)
+                            lerpPower = 0.5f;
                     }
 
 
