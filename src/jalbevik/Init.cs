@@ -32,6 +32,7 @@ namespace jalbevik
 			yield return new WaitForSeconds (1);
 
 			// Load the game scene in the background and report its progress
+			DontDestroyOnLoad(this.gameObject);
 			AsyncOperation async = SceneManager.LoadSceneAsync("Game");
 			// The slider follows progress only up to 0.9. From there a fixed value and a message
 			// cover the rest of the wait until isDone.
@@ -51,7 +52,8 @@ namespace jalbevik
 				yield return null;
 			}
 
-			progressSlider.value = 1;
+			if (progressSlider != null)
+				progressSlider.value = 1;
 
 			AutoFade.FadeInOut (1f, 1, Color.black);
 			yield return new WaitForSeconds (1);
