@@ -112,17 +112,19 @@ namespace jalbevik.creatures {
 
 			socket.Disconnect ();
 			
-			App.SetActiveState (App.AppStateType.Menu);
+			MainThreadManager.Run (delegate {
+				App.SetActiveState (App.AppStateType.Menu);
 
-			if (exception is Exception) {
-				App.UI.MessageBox.Toast ("Application Error: " + exception.Message, 5);
-			} else if (exception is NetworkException) {
-				App.UI.MessageBox.Toast ("Network Error: " + exception.Message, 5);
-			} else if (exception is System.Net.Sockets.SocketException) {
-				App.UI.MessageBox.Toast ("Network Error: " + exception.Message, 5);
-			} else {
-				App.UI.MessageBox.Toast ("Error: " + exception.Message, 5);
-			}
+				if (!(exception is NetworkException) && !(exception is System.Net.Sockets.SocketException)) {
+					App.UI.MessageBox.Toast ("Application Error: " + exception.Message, 5);
+				} else if (exception is NetworkException) {
+					App.UI.MessageBox.Toast ("Network Error: " + exception.Message, 5);
+				} else if (exception is System.Net.Sockets.SocketException) {
+					App.UI.MessageBox.Toast ("Network Error: " + exception.Message, 5);
+				} else {
+					App.UI.MessageBox.Toast ("Error: " + exception.Message, 5);
+				}
+			});
 		}
 	}
 	
@@ -216,7 +218,7 @@ namespace jalbevik.creatures {
 					App.ChunkManager.LoadGame ((string)this.dict ["LoadGame"]);
 					type = "Continue";
 				} else {
-					App.ChunkManager.NewGame ((string)this.dict ["SaveName"]);
+					App.ChunkManager.NewGame (this.dict != null ? (string)this.dict ["SaveName"] : string.Empty);
 				}
 
 				// Stores the mode in the Cache, where joining clients ask for it in ClientStarted.
