@@ -60,6 +60,10 @@ namespace jalbevik.creatures
 		/// </summary>
 		List<SceneSplit> chunksLoading;
 		/// <summary>
+		/// Latest file write thread per region, so a later read of that region waits for it.
+		/// </summary>
+		Dictionary<SceneSplit, Thread> pendingWrites = new Dictionary<SceneSplit, Thread>();
+		/// <summary>
 		/// All known entities. Unloading filters this set by position, and CleanUp destroys
 		/// whatever is still in it.
 		/// </summary>
@@ -303,8 +307,11 @@ namespace jalbevik.creatures
 				return;
 			}
 
+			chunksLoading.Add(scene);
+			Thread pendingWrite;
+			pendingWrites.TryGetValue(scene, out pendingWrite);
 			Thread thread = new Thread(new ParameterizedThreadStart(ReadFromDisk));
-			thread.Start(new object[] { scene });
+			thread.Start(new object[] { scene, pendingWrite });
 		}
 
 		void ReadFromDisk(object args)
@@ -312,6 +319,11 @@ namespace jalbevik.creatures
 			// A thread start takes a single object, so the region is packed into an array and
 			// unpacked here.
 			SceneSplit scene = (SceneSplit)(((object[])args)[0]);
+			Thread pendingWrite = (Thread)(((object[])args)[1]);
+			if (pendingWrite != null)
+			{
+				pendingWrite.Join();
+			}
 			byte[] data = null;
 
 			string filePath = SavedChunkPath(this.saveGameName, scene.posX, scene.posZ);
@@ -339,9 +351,8 @@ namespace jalbevik.creatures
 		{
 			if (data != null)
 			{
-				// Marked as loading before the coroutine starts, so an unload that arrives
+				// Already marked as loading in LoadChunk, so an unload that arrives
 				// meanwhile waits for it.
-				chunksLoading.Add(scene);
 				StartCoroutine(Deserialize(data, scene));
 			}
 			else
@@ -353,12 +364,15 @@ namespace jalbevik.creatures
 					chunkControllers.Add(scene, ctrl);
 					ctrl.name = "GlobalStructure " + scene.posX + " " + scene.posZ;
 
-					// A region is marked as loading only when it has spawners. Without them, it
+					// A region stays marked as loading only when it has spawners. Without them, it
 					// counts as loaded as soon as its controller is registered.
 					if (spawnPointsPerChunk.ContainsKey(scene))
 					{
-						chunksLoading.Add(scene);
 						StartCoroutine(StartNewObjects(scene, spawnPointsPerChunk[scene]));
+					}
+					else
+					{
+						chunksLoading.Remove(scene);
 					}
 				});
 			}
@@ -568,6 +582,7 @@ namespace jalbevik.creatures
 			}
 
 			Thread writeThread = new Thread(new ParameterizedThreadStart(WriteToDisk));
+			pendingWrites[scene] = writeThread;
 			writeThread.Start(new object[] { stream, scene.posX, scene.posZ });
 		}
 
@@ -717,6 +732,7 @@ namespace jalbevik.creatures
 					Debug.LogError ("Save File version " + schemaVersion + " does not equal current version: " + App.SAVE_FILE_SCHEMA_VERSION + " can not load it");
 					App.UI.MessageBox.Toast("Save game version mismatch.  Start a new game.", 10);
 					App.SetActiveState(App.AppStateType.Menu);
+					StartCoroutine (WaitToDismissLoadingScreen ());
 					return;
 				}
 				SpeciesMemory.Deserialize(reader);
