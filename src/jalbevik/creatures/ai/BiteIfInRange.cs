@@ -84,6 +84,7 @@ namespace jalbevik.creatures.ai
 		bool SearchForTarget()
 		{
 			bool canAttack = false;
+			bool bitten = false;
 
 			for(int i = 0; i < controller.Creature.mouthBlocks.Count; i ++)
 			{
@@ -94,17 +95,21 @@ namespace jalbevik.creatures.ai
 
 				// After a bite the next mouth is skipped nine times in ten (Random.value above
 				// 0.1), so a creature with several mouths seldom bites with all of them in one
-				// tick. The value returned is the check result of the last mouth examined.
+				// tick. The value returned is true when any mouth bit on this tick.
 				if(canAttack)
 				{
 					BiteTarget(controller.Creature.mouthBlocks[i]);
+					bitten = true;
+
+					if(ObjectUtility.IsNullOrDestroyed(targetEntity.Value))
+						break;
 
 					if(Random.value > 0.1f && i + 1 < controller.Creature.mouthBlocks.Count)
 						i++;
 				}
 			}
 
-			return canAttack;
+			return bitten;
 		}
 
 		bool CheckForCreature(LifeBlock attackingLifeblock)
