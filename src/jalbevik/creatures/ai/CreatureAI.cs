@@ -394,7 +394,11 @@ namespace jalbevik.creatures.ai
         /// </summary>
         public void Start()
         {
-            behaviors[0].EnableBehavior();
+            foreach (BehaviorTree tree in tempBehaviors)
+            {
+                if (tree.Group == 0)
+                    tree.EnableBehavior();
+            }
         }
 
         /// <summary>
@@ -802,7 +806,9 @@ namespace jalbevik.creatures.ai
 
                 if (friendIndex > EmpathicIntelligence.AcceptedFriendIndex)
                 {
-                    controller.Creature.GetRandomMouth().PlaySound(LifeBlock.CreatureSoundType.AffectionGroan, true, true);
+                    LifeBlock mouth = controller.Creature.GetRandomMouth();
+                    if (mouth)
+                        mouth.PlaySound(LifeBlock.CreatureSoundType.AffectionGroan, true, true);
                     ReactToHappyExperience(sender);
                 }
             }
