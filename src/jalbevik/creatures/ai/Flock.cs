@@ -37,13 +37,13 @@ namespace jalbevik.creatures.ai
 			if(controller.PlayerControlled)
 				return TaskStatus.Running;
 			
+			controller.Command.sprint = false;
+			controller.Command.walk = true;
 			controller.navMeshAgent.destination = FlockPosition();
 			// Checked right after the destination is assigned; an invalid path ends the task.
 			if(controller.navMeshAgent.pathStatus == NavMeshPathStatus.PathInvalid)
 				return TaskStatus.Failure;
 			
-			controller.Command.sprint = false;
-			controller.Command.walk = true;
 			UpdateMoveInput();
 
 			return TaskStatus.Running;
@@ -76,7 +76,10 @@ namespace jalbevik.creatures.ai
 				center += other.transform.position;
 			}
 
-			center /= friendCount;
+			if(friendCount > 0)
+				center /= friendCount;
+			else
+				center = controller.transform.position;
 
 			controller.Command.walk = controller.Command.sprint = false;
 
