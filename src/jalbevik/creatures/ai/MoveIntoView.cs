@@ -32,6 +32,13 @@ namespace jalbevik.creatures.ai
     public float walkDistance = 4f;
 
     private Vector3 targetPosition;
+    private bool hasTargetPosition;
+
+    public override void OnStart()
+    {
+        base.OnStart();
+        hasTargetPosition = false;
+    }
 
     public override TaskStatus OnUpdate()
     {
@@ -111,8 +118,9 @@ namespace jalbevik.creatures.ai
             distPrediction = distance / speed * targetDistPredictionMult.Value;
         }
         // The agent should move towards the target's predicted destination
-        var past = targetPosition;
+        var past = hasTargetPosition ? targetPosition : controllerToTarget;
         targetPosition = controllerToTarget;
+        hasTargetPosition = true;
         return targetPosition + (targetPosition - past) * distPrediction;
     }
 
