@@ -39,6 +39,7 @@ namespace jalbevik.creatures.ai
     private Vector3 mouthOffset;
     // If navmeshposition's localposition is set too many times, very bad performance
     private float transformChangedTime = -11;
+    private bool hasTargetPosition;
 
         public override TaskStatus OnUpdate()
         {
@@ -125,10 +126,10 @@ namespace jalbevik.creatures.ai
                 }
 
                 transformChangedTime = Time.time;
-                // The block's world position, expressed in NavMeshPosition's own local space, is
+                // The block's world position, expressed in NavMeshPosition's parent space, is
                 // assigned as its localPosition, and the timestamp starts the 10-second wait.
                 controller.NavMeshPosition.transform.localPosition =
-                    controller.NavMeshPosition.transform.InverseTransformPoint(targetBlock.transform.position);
+                    controller.NavMeshPosition.transform.parent.InverseTransformPoint(targetBlock.transform.position);
             }
             else {
                 // When the target is far away or the creature has no mouth, the offset is cleared
@@ -159,7 +160,8 @@ namespace jalbevik.creatures.ai
                 distPrediction = distance / speed * targetDistPredictionMult.Value;
             }
             // The agent should move towards the target's predicted destination
-            var past = targetPosition;
+            var past = hasTargetPosition ? targetPosition : targetEntity.Value.transform.position;
+            hasTargetPosition = true;
             targetPosition = targetEntity.Value.transform.position;
             return targetPosition + (targetPosition - past) * distPrediction;
 
@@ -172,6 +174,7 @@ namespace jalbevik.creatures.ai
         public override void OnEnd()
         {
             base.OnEnd();
+            hasTargetPosition = false;
             controller.NavMeshPosition.transform.localPosition = Vector3.zero;
         }
 
