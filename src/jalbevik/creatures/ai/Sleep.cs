@@ -41,6 +41,9 @@ namespace jalbevik.creatures.ai
         public override void OnEnd()
         {
             base.OnEnd();
+            if (controller.Sleeping) {
+                WakeUp();
+            }
             controller.OnControllerCollision -= OnCollision;
         }
 
