@@ -85,7 +85,8 @@ namespace jalbevik.creatures.client{
         {
             // The fade restarts from the current timer only when the main sprite differs from the
             // one shown.
-            if (MainImage.sprite != mainImage)
+            Sprite previousSprite = MainImage.sprite;
+            if (mainImage != null && previousSprite != mainImage)
             {
                 timer = 1;
             }
@@ -102,10 +103,10 @@ namespace jalbevik.creatures.client{
             BindingOverlay1.text = overlay1;
             BindingOverlay2.text = overlay2;
             // With no item sprite, the display falls back to defaultItem with "Slap" and "Pet"
-            // labels and blank overlays. Because the sprite is null here, the inner check restarts
-            // the fade whenever defaultItem is set.
+            // labels and blank overlays. The inner check restarts the fade only when the sprite
+            // shown before this call was not already defaultItem.
             if (MainImage.sprite==null){
-                if (MainImage.sprite!=defaultItem) timer = 1;
+                if (previousSprite!=defaultItem) timer = 1;
                 MainImage.sprite = defaultItem;
 				BindingText1.text = "Slap";
 				BindingText2.text = "Pet";
