@@ -49,7 +49,8 @@ namespace jalbevik.creatures.client.ui
 
 			GameplayModeChanged();
 
-			lastHungerValue = lastHealthValue = 1.0f;
+			lastHealthValue = healthSlider.value;
+			lastHungerValue = hungerSlider.value;
 		}
 
 		public void GameplayModeChanged()
