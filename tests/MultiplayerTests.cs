@@ -213,6 +213,11 @@ namespace Tests
 			HostInfoPanel kept = Get<Transform>("JoinGame/List").GetComponentsInChildren<HostInfoPanel>().Single(p => !p.HostInfo.DiscoveredGame);
 			Assert.Equal("A CHKN Server", kept.serverName.text);
 			Assert.Equal("127.0.0.2", kept.HostInfo.ipAddress);
+			Click("JoinGame/List/HostInfoPanel(Clone)");
+			Click("JoinGame/DeleteButton");
+			Reboot();
+			Click("MainMenu/JoinGameButton");
+			Assert.DoesNotContain(Get<Transform>("JoinGame/List").GetComponentsInChildren<HostInfoPanel>(), p => !p.HostInfo.DiscoveredGame);
 			Assert.Empty(Game.Errors);
 		}
 

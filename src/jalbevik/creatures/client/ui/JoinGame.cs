@@ -50,6 +50,8 @@ namespace jalbevik.creatures.client.ui
         /// </summary>
         List<HostInfoPanel> hosts;
         HostInfoPanel selectedHostInfoPanel;
+        IEnumerator scanLanRoutine;
+        IEnumerator pingHostsRoutine;
 
         /// <summary>
         /// The setter is the single place that recomputes the action buttons for a selection.
@@ -190,12 +192,15 @@ namespace jalbevik.creatures.client.ui
             RefreshServerList();
 
             // start searching for local games and pinging
+            Networking.lanEndPointFound -= LANEndPointReceived;
             Networking.lanEndPointFound += LANEndPointReceived;
             // Subscribed before PingHosts starts sending, so the first replies are caught;
             // OnDismiss unsubscribes it again.
             Networking.pingReceived += PingReceived;
-            StartCoroutine( ScanLan() );
-            StartCoroutine( PingHosts() );
+            scanLanRoutine = ScanLan();
+            pingHostsRoutine = PingHosts();
+            StartCoroutine( scanLanRoutine );
+            StartCoroutine( pingHostsRoutine );
             
             // nothing selected initially
             SelectedHostInfoPanel = null;
@@ -215,8 +220,8 @@ namespace jalbevik.creatures.client.ui
             Networking.lanEndPointFound -= LANEndPointReceived;
             
             // stop scanning for and pinging servers
-            StopCoroutine( ScanLan() );
-            StopCoroutine( PingHosts() );
+            if ( scanLanRoutine != null ) StopCoroutine( scanLanRoutine );
+            if ( pingHostsRoutine != null ) StopCoroutine( pingHostsRoutine );
         }
 
         /// <summary>
@@ -381,7 +386,7 @@ namespace jalbevik.creatures.client.ui
         /// </summary>
         public void SaveServers()
         {
-            if ( hosts.Count == 0 ) {
+            if ( hosts == null ) {
                 return;
             }
             
