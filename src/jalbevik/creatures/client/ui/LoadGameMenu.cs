@@ -118,7 +118,6 @@ namespace jalbevik.creatures.client.ui
 			App.ChunkManager.DeleteSavedGame( selectedSavedGame.SavedGameName );
 			RemoveSaveGameFromList( selectedSavedGame );
 			SelectedSavedGame = null;
-			GameUI.PlayButtonClickSound();
 		}
 
 		void ReturnToMenu()
