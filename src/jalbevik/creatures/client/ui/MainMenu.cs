@@ -32,6 +32,7 @@ namespace jalbevik.creatures.client.ui
 		/// </summary>
 		private IEnumerator BreathAnimationRoutine;
 		private bool registered = false;
+		private Vector2? logoBaseSize;
 		
 		public MainMenu() {
 		}
@@ -58,7 +59,10 @@ namespace jalbevik.creatures.client.ui
 			// The size oscillates between its starting value and 20 units larger on each axis. Sin
 			// maps to 0..1, so a 100x50 logo is 110x60 at time 0 and returns to that size about
 			// every 6.28 seconds.
-			Vector2 startScale = logoRectTransform.GetSize();
+			if ( !logoBaseSize.HasValue ) {
+				logoBaseSize = logoRectTransform.GetSize();
+			}
+			Vector2 startScale = logoBaseSize.Value;
 			Vector2 endScale = startScale + (Vector2.one * 20);
 			
 			while (true)
