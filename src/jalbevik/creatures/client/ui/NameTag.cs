@@ -56,7 +56,7 @@ namespace jalbevik.creatures.client.ui
 
 
 			if (distance > FadeStart && distance < FadeEnd)
-				fade = 1-((distance - FadeStart + 0.4f*FadeDist) / (FadeDist));
+				fade = 1-((distance - FadeStart) / (FadeDist));
 			if(distance >= FadeEnd)
 				fade = 0;
 			
