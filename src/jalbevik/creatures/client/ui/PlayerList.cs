@@ -27,6 +27,7 @@ namespace jalbevik.creatures.client.ui
         /// more than ten rows.
         /// </summary>
         private ContentSizeFitter fitter;
+        private Coroutine updateListRoutine;
 
         protected void Awake()
         {
@@ -37,13 +38,17 @@ namespace jalbevik.creatures.client.ui
         
         public override void OnShow()
         {
-            StartCoroutine(UpdateList());
+            updateListRoutine = StartCoroutine(UpdateList());
             App.Cursor.lockCursor = false;
         }
 
         public override void OnDismiss()
         {
-            StopCoroutine(UpdateList());
+            if (updateListRoutine != null)
+            {
+                StopCoroutine(updateListRoutine);
+                updateListRoutine = null;
+            }
         }
 
         private IEnumerator UpdateList()
