@@ -22,6 +22,7 @@ namespace jalbevik.creatures.client.ui
 		private System.Collections.IEnumerator animationRoutine;
 		
 		private int selectedHotbarIndex = Inventory.SlotHotbarStartIndex;
+		private int highlightedHotbarIndex = Inventory.SlotHotbarStartIndex;
 		
 		protected void Awake()
 		{
@@ -73,8 +74,9 @@ namespace jalbevik.creatures.client.ui
 			// back here.
 			if (this.Visible)
 			{
-				GetInventorySlot(selectedHotbarIndex).Unhighlight();
+				GetInventorySlot(highlightedHotbarIndex).Unhighlight();
 				GetInventorySlot(hotbarIndex).Highlight();
+				highlightedHotbarIndex = hotbarIndex;
 			}
 			
 			selectedHotbarIndex = hotbarIndex;
