@@ -47,7 +47,7 @@ namespace jalbevik.creatures.entity
                     currentValue = MaxValue;
 
                 if (AttributeChanged != null && oldValue != currentValue)
-                    AttributeChanged(value, NormalizedValue());
+                    AttributeChanged(currentValue, NormalizedValue());
             }
         }
 
