@@ -72,7 +72,9 @@ namespace jalbevik.creatures.entity
 			appearance.transform.localPosition = Vector3.zero;
 			appearance.transform.localRotation = Quaternion.identity;
 
-			damageHelper = appearance.gameObject.AddComponent<LifeBlockDamageHelper>();
+			damageHelper = appearance.gameObject.GetComponent<LifeBlockDamageHelper>();
+			if (damageHelper == null)
+				damageHelper = appearance.gameObject.AddComponent<LifeBlockDamageHelper>();
 
 			// Health starts full at the data's hitPoints.
 			AttributeSystem.SetMaxValue(AttributeSystem.AttributeType.Health, data.hitPoints);
@@ -99,6 +101,8 @@ namespace jalbevik.creatures.entity
 
 		public void TakeDamage(IEntity aggressor, float damage, bool fall = false)
 		{
+			if (Health <= 0)
+				return;
 			if (!ObjectUtility.IsNullOrDestroyed(aggressor))
             {
 				// The shake strength uses health before this hit: at 20 health, 10 damage gives 5
@@ -115,7 +119,7 @@ namespace jalbevik.creatures.entity
                 {
 					string killerEntity = "None";
 					int actionCount = -1;
-					if (aggressor != null)
+					if (!ObjectUtility.IsNullOrDestroyed(aggressor))
 					{
 						killerEntity = aggressor.EntityType.ToString();
 						if(aggressor.gameObject.GetComponent<PlayerController>() != null)
