@@ -355,7 +355,7 @@ namespace jalbevik.creatures.entity
                 TweenParms parms = new TweenParms().Prop("rotation", look)
                     .Ease(EaseType.EaseInOutSine)
                     .UpdateType(UpdateType.FixedUpdate)
-                    .OnComplete(TweenComplete);
+                    .OnComplete(() => { TweenComplete(); if (callback != null) callback(); });
 
                 HOTween.To(transform, time, parms);
             }
