@@ -429,7 +429,7 @@ namespace jalbevik.creatures.entity
 
             r.material.SetFloat("_Mode", 0);
             r.material.SetInt("_SrcBlend", (int)UnityEngine.Rendering.BlendMode.One);
-            r.material.SetInt("_DstBlend", (int)UnityEngine.Rendering.BlendMode.One);
+            r.material.SetInt("_DstBlend", (int)UnityEngine.Rendering.BlendMode.Zero);
             r.material.SetInt("_ZWrite", 1);
             r.material.EnableKeyword("_ALPHATEST_ON");
             r.material.DisableKeyword("_ALPHABLEND_ON");
