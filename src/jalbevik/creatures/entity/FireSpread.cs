@@ -23,6 +23,8 @@ namespace jalbevik.creatures.entity
 
         private SphereCollider trigger;
 
+        private Coroutine fireSpreadRoutine;
+
         /// <summary>
         /// The trigger's radius as set on the collider, read in Start.
         /// </summary>
@@ -43,13 +45,13 @@ namespace jalbevik.creatures.entity
         void OnEnable()
         {
             entitiesInRange = new Dictionary<IEntity, float>();
-            StartCoroutine(FireSpreadUpdate());
+            fireSpreadRoutine = StartCoroutine(FireSpreadUpdate());
         }
 
         void OnDisable()
         {
             trigger.enabled = false;
-            StopCoroutine(FireSpreadUpdate());
+            StopCoroutine(fireSpreadRoutine);
         }
 
         void OnTriggerEnter(Collider other)
