@@ -48,8 +48,8 @@ public class FruitSpawnPoint : MonoBehaviour
 
 	IEnumerator SpawnFruitAfterTime_CR(float min, float max)
 	{
-		// Always waits one second before spawning.
-		yield return new WaitForSeconds(1.0f);
+		// Waits a random time between min and max seconds before spawning.
+		yield return new WaitForSeconds(Random.Range(min, max));
 
 		SpawnFruit();
 	}
