@@ -12,11 +12,12 @@ namespace jalbevik.creatures.entity
 	public class InteractionTrigger : MonoBehaviour
 	{
 		private IInteraction interactionEntity;
-		private LayerMask ignoreLayer = LayerMask.NameToLayer(App.Layers.IgnoreRaycast);
+		private LayerMask ignoreLayer;
 		public bool disabled;
 
 		private void Awake()
 		{
+			ignoreLayer = LayerMask.NameToLayer(App.Layers.IgnoreRaycast);
 			interactionEntity = this.gameObject.GetComponentInParent<IInteraction>();
 		}
 
@@ -41,7 +42,7 @@ namespace jalbevik.creatures.entity
 
 		private void OnTriggerExit(Collider other)
 		{
-			if(interactionEntity == null || !interactionEntity.ValidInteraction())
+			if(interactionEntity == null)
 				return;
 
 			IInteractionController pc = other.gameObject.GetComponentInParent<IInteractionController>();
