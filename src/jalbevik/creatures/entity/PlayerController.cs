@@ -983,7 +983,10 @@ namespace jalbevik.creatures.entity
 		}
 		else if (!active)
 		{
-			attachedSaddleBlock.AttachedPlayer = null;
+			if(attachedSaddleBlock != null)
+			{
+				attachedSaddleBlock.AttachedPlayer = null;
+			}
 			attachedSaddleBlock = null;
 			transform.parent = null;		
 			
