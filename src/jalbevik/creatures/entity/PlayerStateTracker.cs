@@ -202,6 +202,7 @@ namespace jalbevik.creatures.entity
             {
                 counter.counts[i] = 0;
             }
+            counter.distanceMoved = 0;
         }
 
         /// <summary>
@@ -293,6 +294,7 @@ namespace jalbevik.creatures.entity
                 totalCounter.counts[i] = 0;
             }
             reportInfo.Add("playerDistanceTravelled", Mathf.RoundToInt(totalCounter.distanceMoved));
+            totalCounter.distanceMoved = 0;
             Analytics.Track(reportNameCounts, reportInfo);
             nightSkipped = false;
         }
