@@ -39,7 +39,7 @@ namespace jalbevik.creatures.entity
         /// Layer index compared against each raycast hit's layer, so a terrain hit ends that eye's
         /// line of sight.
         /// </summary>
-        private LayerMask terrainLayer = LayerMask.NameToLayer(App.Layers.Terrain);
+        private LayerMask terrainLayer;
 
         /// <summary>
         /// Entities currently inside the trigger, with no duplicates and never this creature
@@ -73,6 +73,7 @@ namespace jalbevik.creatures.entity
             touchedTargets = new List<IEntity>();
             timeEntered = new Dictionary<IEntity, float>();
             transform = gameObject.transform;
+            terrainLayer = LayerMask.NameToLayer(App.Layers.Terrain);
             controller = GetComponentInParent<CreatureController>();
             // Starts the periodic time flush, which runs for as long as this component lives.
             StartCoroutine(UpdateTimeNear());
@@ -327,7 +328,7 @@ namespace jalbevik.creatures.entity
         }
 
         /// <summary>
-        /// Keeps targets whose threat index exceeds PositiveThreatIndex, ordered by ascending
+        /// Keeps targets whose threat index exceeds PositiveThreatIndex, ordered by descending
         /// index, and uses the same tie-nudging as the food ranking.
         /// </summary>
         private IEntity[] TargetsSortedByThreatLevel()
@@ -345,7 +346,7 @@ namespace jalbevik.creatures.entity
                     dictionary.Add(threatIndex, target);
                 }
             }
-            return dictionary.Values.ToArray();
+            return dictionary.Values.Reverse().ToArray();
         }
 
         /// <summary>
