@@ -303,7 +303,9 @@ namespace jalbevik.creatures.entity.empathicintelligence
 				return 0;
 
 			//no fighting friends
-			if(FriendIndex(entity) > AcceptedFriendIndex)
+			if(FriendIndex(entity) > AcceptedFriendIndex
+				&& !(controller.Creature.SocialType == Creature.CollectiveSocialType.Solitary
+				&& entity.EmpathicHash.Equals(controller.EmpathicHash)))
 				return 0;
 
 			float fightIndex = 0;
