@@ -40,7 +40,6 @@ namespace jalbevik.creatures.entity.state
 
             if (controller.IsOwner)
             {
-                controller.empathicIntelligence.AddInteraction(controller.HostileEntity, InteractionType.KilledByEntity, EmpathicIntelligence.KilledWeight);
                 // A dead creature leaves edit mode if it has an edit orb.
                 if (controller.editOrb != null)
                 {
