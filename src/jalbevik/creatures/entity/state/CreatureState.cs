@@ -101,12 +101,12 @@ namespace jalbevik.creatures.entity.state
             }
         }
         /// <summary>
-        /// Speeds above -10 do no damage. Example: -31 gives a ratio of 19/38 = 0.5 and 50 damage,
+        /// Speeds above -12 do no damage. Example: -31 gives a ratio of 19/38 = 0.5 and 50 damage,
         /// while -50 gives a ratio of 1 and 100 damage. The damage is applied with no aggressor.
         /// </summary>
         void TakeFallingDamage(float velocity)
         {
-            if(velocity > -10f)
+            if(velocity > -12f)
             {
                 return;
             }
