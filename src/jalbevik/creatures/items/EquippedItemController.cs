@@ -153,9 +153,9 @@ namespace jalbevik.creatures.items
 				}
 
 				characterGameObject.transform.SetParent(null);
-				// Undoes the LifeBlock shrink applied on equip, using the scale saved at that
-				// time.
-				if (currentItem.logicType == ItemLogicType.LifeBlock)
+				// Undoes the LifeBlock or StructureAttachable shrink applied on equip, using the
+				// scale saved at that time.
+				if (currentItem.logicType == ItemLogicType.LifeBlock || currentItem.logicType == ItemLogicType.StructureAttachable)
 				{
 					characterGameObject.transform.localScale = this.scale;
 				}
