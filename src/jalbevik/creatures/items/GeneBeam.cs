@@ -127,6 +127,9 @@ namespace jalbevik.creatures.items
         GameObject Cursor() {
             if (currentCursorId != currentLifeBlockId || cursor == null) {
                 GameObject.Destroy(cursor);
+                if (thigh != null) { GameObject.Destroy(thigh); }
+                if (calf != null) { GameObject.Destroy(calf); }
+                if (foot != null) { GameObject.Destroy(foot); }
                 var model = new LifeBlockModel(currentLifeBlockId);
                 cursor = GameObject.Instantiate(Resources.Load<GameObject>(model.Data.Source));
                 // Fence prefabs get a `FenceBeamHelper` on each child whose name starts with
@@ -612,7 +615,7 @@ namespace jalbevik.creatures.items
 
             if (beamResult.hitCreature) {
 
-                if(Input.GetKeyDown(KeyCode.U)) {
+                if(Input.GetKeyDown(KeyCode.U) && beamResult.hitLifeBlock != null) {
                     target.DebugRenderIsland(beamResult.hitLifeBlock.Model);
                 }
                 if(Input.GetKeyDown(KeyCode.Y)) {
@@ -813,7 +816,6 @@ namespace jalbevik.creatures.items
                     else {
                         line.GetComponent<LineRenderer>().SetPosition(i + 1, endPos);
                         balls[i + 1].SetActive(false);
-                        balls[0].SetActive(false);
                     }
                 }
 
