@@ -174,7 +174,7 @@ namespace jalbevik.creatures.items
                 if (itemController.currentItem.degrades)
                 {
                     // Runs once per leashed creature, so two leashes wear the item twice as fast.
-                    itemController.controllerInventory.inventoryItems[itemController.currentInventorySlot].Durability -= Time.deltaTime;
+                    itemController.controllerInventory.inventoryItems[slotIndex].Durability -= Time.deltaTime;
                 }
             }
         }
@@ -187,14 +187,16 @@ namespace jalbevik.creatures.items
         {
             List<CreatureController> keys = new List<CreatureController>(creatureRopes.Keys);
             System.Collections.IEnumerator enumerator = keys.GetEnumerator();
+            int remaining = creatureRopes.Count;
             // The enumerator over a key snapshot bounds the loop: each current leash is requested
             // at most once, then the loop breaks even if the map has not shrunk yet.
-            while ((itemController.controllerInventory.GetItemAtSlot(slotIndex).ItemId != itemId && creatureRopes.Count > 0) || itemController.controllerInventory.GetItemAtSlot(slotIndex).Instances < creatureRopes.Count)
+            while ((itemController.controllerInventory.GetItemAtSlot(slotIndex).ItemId != itemId && remaining > 0) || itemController.controllerInventory.GetItemAtSlot(slotIndex).Instances < remaining)
             {
                 if (enumerator.MoveNext())
                 {
                     CreatureController key = (CreatureController)enumerator.Current;
                     UnattachLeash(key);
+                    remaining--;
                 }
                 else
                 {
