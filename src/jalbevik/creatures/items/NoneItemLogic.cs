@@ -54,7 +54,7 @@ namespace jalbevik.creatures.items
 				// crosshair entity is tried at unlimited range with no exclusions.
 				var crosshairEntity = Entity.GetEntityAtPlayerForward(playerController, layerMask, out crosshairHit, Mathf.Infinity, new IEntity[0]);
 				
-				Pet(crosshairEntity, hit.point);
+				Pet(crosshairEntity, crosshairHit.point);
 			}
 		}
 		
