@@ -335,9 +335,7 @@ public class Creature : MonoBehaviour {
 	}
 	
 	/// <summary>
-	/// Builds keys from floored box offsets added to the raw local position, and deletes any that
-	/// exist. The X and Z offsets are swapped unless the block faces within 10 degrees of world
-	/// forward or backward.
+	/// Builds keys the same way AddStructureBlockToMap does, and deletes any that exist.
 	/// </summary>
 	public void RemoveStructureBlockFromMap(LifeBlockModel block) {
 		bool isZAligned = false;
@@ -351,13 +349,11 @@ public class Creature : MonoBehaviour {
 			for (int x = 0; x < block.Data.StructureData.Width; ++x) {
 				for (int y = 0; y < block.Data.StructureData.Height; ++y) {
 					for (int z = 0; z < block.Data.StructureData.Depth; ++z) {
-						int X = Mathf.FloorToInt((float)x - ((float)block.Data.StructureData.Width * (float)0.5));
-						int Y = Mathf.FloorToInt((float)y - ((float)block.Data.StructureData.Height * (float)0.5));
-						int Z = Mathf.FloorToInt((float)z - ((float)block.Data.StructureData.Depth * (float)0.5));
-						string k = (acPos.x + X) + "," + (acPos.y + Y) + "," + (acPos.z + Z);
-						if (!isZAligned) {
-						k = (acPos.x + Z) + "," + (acPos.y + Y) + "," + (acPos.z + X);
-						}
+						float X = (float)x - ((float)block.Data.StructureData.Width * (float)0.5) + (float)0.5;
+						float Y = (float)y - ((float)block.Data.StructureData.Height * (float)0.5) + (float)0.5;
+						float Z = (float)z - ((float)block.Data.StructureData.Depth * (float)0.5) + (float)0.5;
+						Vector3 v = Quaternion.AngleAxis(Vector3.Angle(Vector3.forward, block.lifeBlock.transform.forward), Vector3.up) * new Vector3(X, Y, Z) + acPos;
+						string k = (Mathf.Floor(v.x) - 1) + "," + (Mathf.Floor(v.y) - 1) + "," + (Mathf.Floor(v.z) - 1);
 						if(Map.ContainsKey(k)) {
 							Map.Remove(k);
 						}
@@ -407,9 +403,9 @@ public class Creature : MonoBehaviour {
 	
 	/// <summary>
 	/// Collects the distinct models in a box one cell larger on every side than the removed block,
-	/// using the same X/Z swap as removal, then drops the block itself; these neighbours are the
-	/// candidates that may have lost their link to ground. Example: Width 1 scans three columns
-	/// with offsets floor(-1.5) = -2, -1 and 0.
+	/// using the same keys as AddStructureBlockToMap, then drops the block itself; these neighbours
+	/// are the candidates that may have lost their link to ground. Example: Width 1 scans three
+	/// columns with offsets -1, 0 and 1.
 	/// </summary>
 	public List<LifeBlockModel> ConsiderIslandsToRemove(LifeBlockModel block){
 		bool isZAligned = false;
@@ -424,13 +420,11 @@ public class Creature : MonoBehaviour {
 			for (int x = 0; x < block.Data.StructureData.Width+2; ++x) {
 				for (int y = 0; y < block.Data.StructureData.Height+2; ++y) {
 					for (int z = 0; z < block.Data.StructureData.Depth+2; ++z) {
-						int X = Mathf.FloorToInt((float)x - ((float)(block.Data.StructureData.Width+2) * (float)0.5));
-						int Y = Mathf.FloorToInt((float)y - ((float)(block.Data.StructureData.Height+2) * (float)0.5));
-						int Z = Mathf.FloorToInt((float)z - ((float)(block.Data.StructureData.Depth+2) * (float)0.5));
-						string k = (acPos.x + X) + "," + (acPos.y + Y) + "," + (acPos.z + Z);
-						if (!isZAligned) {
-							k = (acPos.x + Z) + "," + (acPos.y + Y) + "," + (acPos.z + X);
-						}
+						float X = (float)x - ((float)(block.Data.StructureData.Width+2) * (float)0.5) + (float)0.5;
+						float Y = (float)y - ((float)(block.Data.StructureData.Height+2) * (float)0.5) + (float)0.5;
+						float Z = (float)z - ((float)(block.Data.StructureData.Depth+2) * (float)0.5) + (float)0.5;
+						Vector3 v = Quaternion.AngleAxis(Vector3.Angle(Vector3.forward, block.lifeBlock.transform.forward), Vector3.up) * new Vector3(X, Y, Z) + acPos;
+						string k = (Mathf.Floor(v.x) - 1) + "," + (Mathf.Floor(v.y) - 1) + "," + (Mathf.Floor(v.z) - 1);
 						if(Map.ContainsKey(k) && !suspectIslands.Contains(Map[k])) {
 							suspectIslands.Add(Map[k]);
 						}
@@ -486,9 +480,13 @@ public class Creature : MonoBehaviour {
 			AddLifeBlock(iter.Current, false);
 			last = iter.Current;
 			if (iter.Current.Data.IsLimb) {
-				while (iter.MoveNext() && iter.Current.limbNode != 255){
+				bool more;
+				while ((more = iter.MoveNext()) && iter.Current.limbNode != 255){
 					AddLifeBlock(iter.Current, false);
 					last = iter.Current;
+				}
+				if (!more) {
+					break;
 				}
 			} else {
 				if (!iter.MoveNext()) {
@@ -537,12 +535,11 @@ public class Creature : MonoBehaviour {
 		BoundsHelper.transform.rotation = Quaternion.LookRotation(forward, Vector3.up);
 		
 		LifeBlock minX = null, maxX = null;
-		// The X extremes start at wide sentinels, but the Z extremes start at 0, so the Z span
-		// always includes 0.
+		// The X and Z extremes start at wide sentinels.
 		var minXScore = 9999999f;
 		var maxXScore = -9999999f;
-		var minZScore = (float)0;
-		var maxZScore = (float)0;
+		var minZScore = 9999999f;
+		var maxZScore = -9999999f;
 		
 		for(int i = 0; i < blocks.Count; i++) {
 			LifeBlock block = blocks[i];
