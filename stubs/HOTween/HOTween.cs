@@ -132,6 +132,11 @@ namespace Holoville.HOTween
 			return t;
 		}
 
+		public static bool IsLinkedTo(object target)
+		{
+			return tweens.Exists(t => t.target == target);
+		}
+
 		public static int Kill(object target)
 		{
 			return tweens.RemoveAll(t => t.target == target);

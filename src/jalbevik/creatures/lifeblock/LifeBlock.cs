@@ -171,19 +171,26 @@ namespace jalbevik.creatures.lifeblock
         /// aggressor still exists and Body is present. The damage amount, fall and healthRatio are
         /// not read here.
         /// </summary>
+        Vector3 shakeReturnPos;
+
         public void TakeDamage(IEntity aggressor, float damage, bool fall = false, float healthRatio = 0f)
         {
             if (!doNotShake && creature.AttachManager.IsStructure && !ObjectUtility.IsNullOrDestroyed(aggressor) && bodyTransform != null)
             {
                 // Stops any shake still running on the body, so two sets of position tweens don't
-                // fight over it; returnPos is then read from wherever the body is now.
+                // fight over it; a shake that was still running keeps its stored rest position.
+                bool midShake = HOTween.IsLinkedTo(bodyTransform);
                 HOTween.Kill(bodyTransform);
+                if (!midShake)
+                {
+                    shakeReturnPos = bodyTransform.position;
+                }
                 // Unit direction from the aggressor to the block. Example: aggressor at (0,0,0)
                 // and body at (2,0,0) give (1,0,0), so the body goes out to (2.5,0,0) and comes
                 // back to (2,0,0).
                 Vector3 hitNormal = (bodyTransform.position - aggressor.transform.position).normalized;
-                Vector3 normalPos = bodyTransform.position + (hitNormal * 0.5f);
-                Vector3 returnPos = bodyTransform.position;
+                Vector3 returnPos = shakeReturnPos;
+                Vector3 normalPos = returnPos + (hitNormal * 0.5f);
 
                 HOTween.To(bodyTransform, 0.075f,
                     new TweenParms().Prop("position", normalPos).Ease(EaseType.EaseOutSine));
@@ -1396,7 +1403,7 @@ namespace jalbevik.creatures.lifeblock
             {
                 Dictionary<Creature.CreatureAnimationState, int> indexes = BlendShapeIndex[re];
 
-                for (int i = 0; i < 6; i++)
+                for (int i = 0; i < 7; i++)
                 {
                     Creature.CreatureAnimationState actionState = (Creature.CreatureAnimationState)i;
                     if (indexes.ContainsKey(actionState))
