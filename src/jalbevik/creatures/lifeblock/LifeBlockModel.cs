@@ -462,8 +462,8 @@ namespace jalbevik.creatures.lifeblock
                 // AttachToParent overwrites index with a count, so the copied index is saved here
                 // and written back afterwards to keep the original numbering.
                 int index = child.index;
-				child.AttachToParent (copy, child.orientation, child.rotationAroundOrientation, child.offsetFromParentToChildLocal);
-                child.root = copy.root;
+				child.AttachToParent (copy, child.orientation, child.rotationAroundOrientation, child.offsetFromParentToChildLocal, child.limbNode);
+                foreach (LifeBlockModel block in child.GetBlocksInChain ()) block.root = copy.root;
                 child.index = index;
 			}
 
