@@ -196,7 +196,10 @@ namespace jalbevik.creatures.networking
             {
                 ChunkController chunkController = (ChunkController)targetNetObj;
                 Creature tree = chunkController.GetTree(treeIndex);
-                tree.ReceivedAddLifeBlockEvent(parentId, lifeBlockTypeId, orientation, offset, rotationAroundZOrientation);
+                if (tree != null)
+                {
+                    tree.ReceivedAddLifeBlockEvent(parentId, lifeBlockTypeId, orientation, offset, rotationAroundZOrientation);
+                }
             }
         }
 
@@ -424,11 +427,18 @@ namespace jalbevik.creatures.networking
                     {
                         if (childIndex == -1)
                         {
-                            interactionEntity = Entity.GetEntity(chunk.Creature.blocks.Find(x => x.Model.index == blockIndex).gameObject);
+                            var block = chunk.Creature.blocks.Find(x => x.Model.index == blockIndex);
+                            if (block == null)
+                                return;
+                            interactionEntity = Entity.GetEntity(block.gameObject);
                         }
                         else
                         {
-                            interactionEntity = Entity.GetEntity(chunk.GetTree(childIndex).blocks.Find(x => x.Model.index == blockIndex).gameObject);
+                            Creature tree = chunk.GetTree(childIndex);
+                            var block = tree != null ? tree.blocks.Find(x => x.Model.index == blockIndex) : null;
+                            if (block == null)
+                                return;
+                            interactionEntity = Entity.GetEntity(block.gameObject);
                         }
                     }
                     else
@@ -479,6 +489,8 @@ namespace jalbevik.creatures.networking
         void AddFire_RPC(ulong networkId)
         {
             SimpleNetworkedMonoBehavior netObj = Locate(networkId);
+            if (netObj == null)
+                return;
             IEntity entity = Entity.GetEntity(netObj.gameObject);
             entity.gameObject.AddComponent<FireDamage>();
         }
@@ -495,6 +507,8 @@ namespace jalbevik.creatures.networking
         void RemoveFire_RPC(ulong networkId)
         {
             SimpleNetworkedMonoBehavior netObj = Locate(networkId);
+            if (netObj == null)
+                return;
             IEntity entity = Entity.GetEntity(netObj.gameObject);
             Destroy(entity.gameObject.GetComponent<FireDamage>());
         }
@@ -516,7 +530,11 @@ namespace jalbevik.creatures.networking
             {
                 ChunkController chunkController = (ChunkController)netObj;
                 Creature tree = chunkController.GetTree(treeIndex);
+                if (tree == null)
+                    return;
                 LifeBlockModel block = tree.rootBlock.Model.ChildWithIndex(blockIndex);
+                if (block == null || block.lifeBlock == null)
+                    return;
                 bool available = block.lifeBlock.GetComponent<FruitInteraction>().FruitAvailable;
                 AuthoritativeRPC("SetTreeFruitAvailable_RPC", OwningNetWorker, senderNetObj.OwningPlayer, false, new object[] { networkId, treeIndex, blockIndex, available });
             }
@@ -556,7 +574,11 @@ namespace jalbevik.creatures.networking
         void SetBreakableFruitAvailable_RPC(ulong networkId, int breakableIndex, bool available)
         {
             SimpleNetworkedMonoBehavior netObj = Locate(networkId);
+            if (netObj == null)
+                return;
             ChunkController chunkController = (ChunkController)Entity.GetEntity(netObj.gameObject);
+            if (chunkController == null)
+                return;
             BreakableEntityController breakable = chunkController.GetBreakableEntity(breakableIndex);
             if (breakable != null)
             {
@@ -599,8 +621,14 @@ namespace jalbevik.creatures.networking
         void SetDoorClosed_RPC(ulong networkId, int blockIndex, bool closed)
         {
             SimpleNetworkedMonoBehavior netObj = Locate(networkId);
+            if (netObj == null)
+                return;
             ChunkController chunkController = (ChunkController)Entity.GetEntity(netObj.gameObject);
+            if (chunkController == null)
+                return;
             LifeBlockModel block = chunkController.Creature.rootBlock.Model.ChildWithIndex(blockIndex);
+            if (block == null || block.lifeBlock == null)
+                return;
             block.lifeBlock.GetComponent<DoorInteraction>().SetClosed(closed);
         }
         
