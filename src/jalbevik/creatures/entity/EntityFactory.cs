@@ -1,204 +1,208 @@
 /*
- * Binary helpers write and read positions and rotations, and a lifeblock controller turns one
- * block of a structure into a damageable networked entity. AttachToCreature must run before Health
- * or TakeDamage is used, because it sets up the attribute system and the network object. Damage
- * counts only on the owning peer. When health hits zero, removal is sent over GlobalRPC. WriteData
- * saves chest blocks through the same BinaryWriter as the helpers.
+ * Loads the networked entity prefabs once and spawns them over the network. Each Instantiate
+ * method calls Networking.Instantiate with AllBuffered receivers, so peers that join later get the
+ * spawn too. It then sets up the new component in the spawn callback before running the caller's
+ * optional callback. Creature spawns go through AddCreature, which decides by connection state
+ * whether to spawn now, later or not at all.
  */
-using System;
-using BeardedManStudios.Network;
-using DarkTonic.MasterAudio;
 using UnityEngine;
-using UnityEngine.SceneManagement;
+using BeardedManStudios.Network;
+using System;
 using jalbevik.creatures.client;
 using jalbevik.creatures.lifeblock;
 
-public static class Serialization
-{
-    /// <summary>
-    /// Writes three 4-byte floats in x, y, z order, 12 bytes in all, and ReadVector3 must read them
-    /// back in that same order.
-    /// </summary>
-    public static void WriteVector3(Vector3 vector, System.IO.BinaryWriter writer)
-    {
-        writer.Write(vector.x);
-        writer.Write(vector.y);
-        writer.Write(vector.z);
-    }
-
-    public static Vector3 ReadVector3(System.IO.BinaryReader reader)
-    {
-        float x = reader.ReadSingle();
-        float y = reader.ReadSingle();
-        float z = reader.ReadSingle();
-
-        return new Vector3(x, y, z);
-    }
-
-    /// <summary>
-    /// Writes the raw x, y, z, w components as four floats (16 bytes) with no normalising, so
-    /// ReadQuaternion rebuilds exactly the stored values.
-    /// </summary>
-    public static void WriteQuaternion(Quaternion quat, System.IO.BinaryWriter writer)
-    {
-        writer.Write(quat.x);
-        writer.Write(quat.y);
-        writer.Write(quat.z);
-        writer.Write(quat.w);
-    }
-
-    public static Quaternion ReadQuaternion(System.IO.BinaryReader reader)
-    {
-        float x = reader.ReadSingle();
-        float y = reader.ReadSingle();
-        float z = reader.ReadSingle();
-        float w = reader.ReadSingle();
-
-        return new Quaternion(x, y, z, w);
-    }
-
-    /// <summary>
-    /// Writes the world position and then the world rotation, 28 bytes per transform, and
-    /// ReadTransform reads them in the same order, so the two must change together.
-    /// </summary>
-    public static void WriteTransform(Transform t, System.IO.BinaryWriter writer)
-    {
-        WriteVector3(t.position, writer);
-        WriteQuaternion(t.rotation, writer);
-    }
-
-    public static void ReadTransform(System.IO.BinaryReader reader, out Vector3 position, out Quaternion rotation)
-    {
-        position = ReadVector3(reader);
-        rotation = ReadQuaternion(reader);
-    }
-}
-
 namespace jalbevik.creatures.entity
 {
-    public class LifeblockController : MonoBehaviour, IEntity
+    public class EntityFactory
     {
+        public GameObject CreatureEntity, PlayerEntity, ChunkEntity, ItemEntity, ExplodingItemEntity, SmallRockItemEntity, dartItemEntity, SpawnCreatureItemEntity,
+        EggEntity, EditOrbEntity, SackEntity;
+        string Creature = "CreatureEntity", Player = "PlayerEntity", Chunk = "ChunkEntity", Item = "ItemEntity", ExplodingItem = "ExplodingItemEntity", SmallRockItem = "SmallRockItemEntity", DartItem = "DartItemEntity",
+        Egg = "EggEntity", EditOrb = "EditOrbEntity", Sack = "SackEntity", SpawnCreature = "SpawnCreatureItemEntity";
         /// <summary>
-        /// Cached in Awake from GetComponent, while the explicit IEntity transform property returns
-        /// base.transform instead.
+        /// Every prefab is loaded from Resources under this folder, using the names in the strings
+        /// above.
         /// </summary>
-        [NonSerialized]
-        public Transform transform;
-        [NonSerialized]
-        public AttributeSystem attributeSystem;
-        [NonSerialized]
-        public Creature creature;
-        [NonSerialized]
-        public LifeBlock lifeblock;
+        string resourcePath = "Prefabs/NetworkedEntities/";
 
         /// <summary>
-        /// Taken from the owning creature's entity in AttachToCreature and null until then, which
-        /// makes TakeDamage do nothing before attachment.
+        /// A missing resource leaves its field null.
         /// </summary>
-        NetworkedMonoBehavior networkedObject = null;
-
-        protected void Awake()
+        public EntityFactory()
         {
-            this.transform = this.GetComponent<Transform>();
+            CreatureEntity = Resources.Load(resourcePath + Creature) as GameObject;
+            PlayerEntity = Resources.Load(resourcePath + Player) as GameObject;
+            ChunkEntity = Resources.Load(resourcePath + Chunk) as GameObject;
+            ItemEntity = Resources.Load(resourcePath + Item) as GameObject;
+            ExplodingItemEntity = Resources.Load(resourcePath + ExplodingItem) as GameObject;
+            SmallRockItemEntity = Resources.Load(resourcePath + SmallRockItem) as GameObject;
+            dartItemEntity = Resources.Load(resourcePath + DartItem) as GameObject;
+            SpawnCreatureItemEntity = Resources.Load(resourcePath + SpawnCreature) as GameObject;
+            EggEntity = Resources.Load(resourcePath + Egg) as GameObject;
+            EditOrbEntity = Resources.Load(resourcePath + EditOrb) as GameObject;
+            SackEntity = Resources.Load(resourcePath + Sack) as GameObject;
         }
 
-        public void AttachToCreature(Creature creature, LifeBlock lifeblock)
+        public void AddRandomCreature(Vector3 position, bool buildInstantly)
         {
-            this.creature = creature;
-            this.lifeblock = lifeblock;
-            this.networkedObject = creature.controller.Entity.NetworkedObject;
+            // Delegates to AddTestCreature with no callback.
+            this.AddTestCreature(position, buildInstantly);
+          }
 
-            attributeSystem = gameObject.GetComponent<AttributeSystem>();
-            if (attributeSystem == null)
+        public void AddTestCreature(Vector3 position, bool buildInstantly, Action<CreatureController> callback = null)
+        {
+            EntityData entity;
+            int entityIndex;
+            do
             {
-                Debug.Log("Adding Attribute System to: " + gameObject.name);
-                attributeSystem = gameObject.AddComponent<AttributeSystem>();
+                // Integer Random.Range excludes the top, so indices run from 0 to Length-1, and
+                // drawing repeats until an entry's SpawnType is Creature.
+                entityIndex = UnityEngine.Random.Range(0, App.GameData.entities.Length);
+                entity = App.GameData.GetEntityData(entityIndex);
             }
-            // Initialize comes first, and the system is registered only after max health (from the
-            // block's HitPoints), the reset and health recharge are all set.
-            attributeSystem.Initialize();
-            attributeSystem.SetMaxValue(AttributeSystem.AttributeType.Health, lifeblock.Model.Data.HitPoints);
-            attributeSystem.SetDiminish(AttributeSystem.AttributeType.Energy, false);
-            attributeSystem.Reset(AttributeSystem.AttributeType.Health);
-            attributeSystem.SetRecharge(AttributeSystem.AttributeType.Health, true);
-            attributeSystem.RegisterSystem();
+            while (entity.SpawnType != EntityData.Type.Creature);
 
-            // Only chest blocks are listed on the controller, and the cast takes the creature's
-            // controller to be a ChunkController in that case.
-            if (this.lifeblock.helper is ChestInteraction)
-                ((ChunkController)this.creature.controller).LifeblockControllers.Add(this);
+
+            // The chosen entry's resourceFile names a TextAsset under SavedCreatures whose bytes
+            // deserialize into the root block model.
+            TextAsset testCreature = Resources.Load("SavedCreatures/" + entity.resourceFile) as TextAsset;
+            LifeBlockModel root = LifeBlockModel.Deserialize(testCreature.bytes);
+            AddCreature(root, position, buildInstantly, callback);
         }
 
-        public float Health
+        public void AddCreature(LifeBlockModel root, Vector3 position, bool buildInstantly, Action<CreatureController> callback = null)
         {
-            get { return attributeSystem.GetValue(AttributeSystem.AttributeType.Health); }
-        }
-
-        public void TakeDamage(IEntity aggressor, float damage, bool fall = false)
-        {
-            // Only the owning peer applies damage, so health and removal are decided in one place
-            // and other peers ignore the call.
-            if (NetworkedObject != null && NetworkedObject.IsOwner)
+            // Offline, or online as a connected server, the creature spawns now. A server whose
+            // socket is not yet connected defers it to the connected event, and any other peer
+            // spawns nothing.
+            if (!NetworkingManager.IsOnline || (NetworkingManager.Socket.Connected && Networking.PrimarySocket.IsServer))
             {
-                attributeSystem.Decrease(AttributeSystem.AttributeType.Health, damage);
-                this.creature.TutorialHelperHasBrokenLifeblocks = true;
-                // The last argument is the remaining health as a fraction, e.g. 30 left of a 120
-                // maximum gives 0.25.
-                this.lifeblock.TakeDamage(aggressor, damage, fall, this.Health / this.attributeSystem.GetMaxValue(AttributeSystem.AttributeType.Health));
-
-                // At exactly zero, recharge is switched off so the block can't regrow while its
-                // removal is broadcast, and a treeIndex of -1 picks the removal RPC for blocks
-                // outside a tree.
-                if (Health == 0f)
+                this.InstantiateCreature(root, position, Quaternion.identity, buildInstantly, callback);
+            }
+            else if(Networking.PrimarySocket.IsServer)
+            {
+                NetworkingManager.Instance.OwningNetWorker.connected += delegate()
                 {
-                    App.Onboarding.TreeDone();
-                    attributeSystem.SetRecharge(AttributeSystem.AttributeType.Health, false);
-                    if (this.creature.treeIndex != -1)
-                    {
-                        App.GlobalRPC.CreatureRemoveTreeLifeBlock(this.networkedObject.NetworkedId,
-                            this.lifeblock.Model.index, this.creature.treeIndex);
-                    }
-                    else
-                    {
-                        App.GlobalRPC.CreatureRemoveLifeBlock(this.networkedObject.NetworkedId,
-                            this.lifeblock.Model.index);
-                    }
-                }
+                    this.InstantiateCreature(root, position, Quaternion.identity, buildInstantly, callback);
+                };
             }
         }
 
-        #region IEntity
-
-        Transform IEntity.transform{get{return base.transform;}}
-		GameObject IEntity.gameObject{get{return base.gameObject;}}
-
-        public string EmpathicHash { get { return "StructureLifeblock";} }
-
-        public string BroadEmpathicHash { get { return "StructureLifeblock";} }
-
-        public EntityType EntityType { get { return EntityType.Structure; } }
-
-        public int AttackRating { get { return 0; } }
-
-        public float CuriosityRating { get { return 1.0f; } }
-
-        public Vector3 Velocity { get { return Vector3.zero; } }
-
-        public BeardedManStudios.Network.NetworkedMonoBehavior NetworkedObject { get { return this.networkedObject; } }
-        
-        public string Name{get{return this.gameObject.name;}}
-        #endregion
-
-        public void WriteData(System.IO.BinaryWriter writer)
+        public void InstantiateCreature(LifeBlockModel root, Vector3 position, Quaternion rotation, bool buildInstantly, Action<CreatureController> callback = null, string name = null)
         {
-            // An exact type match, unlike the is test in AttachToCreature, so subclasses are not
-            // saved here. Other blocks write nothing, and chest blocks write their index before
-            // the helper's data.
-            if (this.lifeblock.helper.GetType() == typeof(ChestInteraction))
+            // Built before the request and captured by the callback, which loads it into the
+            // spawned controller.
+            CreatureNetworkData networkData = new CreatureNetworkData(jalbevik.creatures.lifeblock.Creature.LifeBlockSize.BIG, root);
+            Networking.Instantiate(CreatureEntity, position, rotation, NetworkReceivers.AllBuffered, delegate(SimpleNetworkedMonoBehavior snmb)
             {
-                writer.Write(this.lifeblock.Model.index);
-                this.lifeblock.helper.SaveData(writer);
+                CreatureController creature = snmb.GetComponent<CreatureController>();
+                // The name is set before LoadCreatureData, and the caller's callback runs last
+                // with a fully loaded creature.
+                if (name != null)
+                {
+                    creature.NameCreature(name);
+                }
+                creature.LoadCreatureData(networkData, buildInstantly);
+
+                if (callback != null)
+                {
+                    callback(creature);
+                }
+            });
+        }
+
+        public void InstantiateChunk(LifeBlockModel root, Vector3 position, Quaternion rotation, Action<ChunkController> callback = null)
+        {
+            CreatureNetworkData networkData = new CreatureNetworkData(jalbevik.creatures.lifeblock.Creature.LifeBlockSize.BIG, root);
+            Networking.Instantiate(ChunkEntity, position, rotation, NetworkReceivers.AllBuffered, delegate(SimpleNetworkedMonoBehavior snmb)
+            {
+                ChunkController chunk = snmb.GetComponent<ChunkController>();
+                // A chunk is marked as a structure before its data loads, always builds instantly
+                // and gets one motionless SelfUpdate, and then its position is set again to the
+                // requested spot.
+                chunk.Creature.SetStructure();
+                chunk.LoadCreatureData(networkData, true);
+                chunk.Creature.SelfUpdate(Vector3.zero, 0, false, jalbevik.creatures.lifeblock.Creature.LimbAnimationState.angry);
+                chunk.transform.position = position;
+
+
+                if (callback != null)
+                {
+                    callback(chunk);
+                }
+            });
+        }
+
+        public void InstantiatePlayer(Vector3 position, Quaternion rotation, Action<PlayerController> callback = null)
+        {
+            Networking.Instantiate(PlayerEntity, position, rotation, NetworkReceivers.AllBuffered, delegate(SimpleNetworkedMonoBehavior snmb)
+            {
+                // The spawned player becomes App.LocalPlayer. The camera follows it, inventory,
+                // hotbar, crafting and HUD attach to it, and input is enabled before the callback.
+                App.LocalPlayer = snmb.GetComponent<PlayerController>();
+
+                App.Cam.SetTarget(App.LocalPlayer.transform);
+                App.UI.Inventory.Attach(App.LocalPlayer.inventory);
+                App.UI.Hotbar.Attach(App.LocalPlayer.inventory);
+                App.UI.Crafting.Attach(App.LocalPlayer.inventory);
+                App.UI.HUD.Attach(App.LocalPlayer.attributeSystem);
+                var inputController = App.LocalPlayer.GetComponent<InputController>();
+                inputController.enabled = true;
+                App.Cam.ToggleMode(App.Settings.FirstPersonModeActive);
+                if (callback != null)
+                {
+                    callback(App.LocalPlayer);
+                }
+            });
+        }
+
+        public void InstantiateItem(int itemId, Vector3 position, Quaternion rotation, IEntity spawningEntity = null, GameObject entityPrefab = null, int lifeblockId = -1, int treeIndex = -1, Action<ItemEntity> callback = null)
+        {
+            // Without a prefab the plain ItemEntity is used, and lifeblockId and treeIndex
+            // (default -1) go to SetupItem unchanged.
+            if(entityPrefab == null)
+            {
+                entityPrefab = ItemEntity;
             }
+            Networking.Instantiate(entityPrefab, position, rotation, NetworkReceivers.AllBuffered, delegate(SimpleNetworkedMonoBehavior snmb)
+            {
+                var item = snmb.GetComponent<ItemEntity>();
+                item.SetupItem(itemId, spawningEntity, lifeblockId, treeIndex);
+
+                if (callback != null)
+                {
+                    callback(item);
+                }
+            });
+        }
+
+        public void InstantiateEgg(Vector3 position, Quaternion rotation, LifeBlockModel model, string empathicHash, Action<EggEntity> callback = null)
+        {
+            Networking.Instantiate(this.EggEntity, position, rotation, NetworkReceivers.AllBuffered, delegate(SimpleNetworkedMonoBehavior snmb)
+            {
+                var egg = snmb.GetComponent<EggEntity>();
+                // The egg gets its block model and empathic hash before the callback sees it.
+                egg.SetupDNA(model, empathicHash);
+
+                if(callback != null)
+                {
+                    callback(egg);
+                }
+            });
+        }
+
+        public void InstantiateEditOrb(Vector3 position, Quaternion rotation, PlayerController owner, ICreature creature)
+        {
+            Networking.Instantiate(this.EditOrbEntity, position, rotation, NetworkReceivers.AllBuffered, delegate (SimpleNetworkedMonoBehavior snmb)
+            {
+                EditOrbTrigger eot = snmb.GetComponent<EditOrbTrigger>();
+                // owner is always set, frozenCreature only for a non-null creature, and StartUp
+                // runs last once both are in place.
+                eot.owner = owner;
+                if (creature != null)
+                    eot.frozenCreature = creature;
+                eot.StartUp();
+            });
         }
     }
 }
