@@ -84,11 +84,11 @@ namespace jalbevik.creatures.items
         List<LifeBlockModel> highlightedBlocks;
         LifeBlock lastHitLifeBlock = null;
         /// <summary>
-        /// `mask` is for creature casts. `mask2` adds Terrain for structure casts, so the ground
-        /// can be hit there.
+        /// `creatureMask` is for creature casts. `structureMask` adds Terrain for structure casts, so the
+        /// ground can be hit there.
         /// </summary>
-        int mask;
-        int mask2;
+        int creatureMask;
+        int structureMask;
         int terrainLayer;
         int noPlacementLayer;
 
@@ -98,8 +98,8 @@ namespace jalbevik.creatures.items
         /// The layer indices are resolved by name once, here, and reused for every cast.
         /// </summary>
         public GeneBeam() {
-            mask = LayerMaskExtensions.Create (App.Layers.BlockMove, App.Layers.Heart, App.Layers.BlockMoveNoPlacement, App.Layers.StructurePlane);
-            mask2 = LayerMaskExtensions.Create (App.Layers.BlockMove, App.Layers.Heart, App.Layers.BlockMoveNoPlacement, App.Layers.StructurePlane, App.Layers.Terrain);
+            creatureMask = LayerMaskExtensions.Create (App.Layers.BlockMove, App.Layers.Heart, App.Layers.BlockMoveNoPlacement, App.Layers.StructurePlane);
+            structureMask = LayerMaskExtensions.Create (App.Layers.BlockMove, App.Layers.Heart, App.Layers.BlockMoveNoPlacement, App.Layers.StructurePlane, App.Layers.Terrain);
             GeneBeamPreview = LayerMask.NameToLayer (App.Layers.GeneBeamPreview);
             noPlacementLayer = LayerMask.NameToLayer (App.Layers.BlockMoveNoPlacement);
             terrainLayer = LayerMask.NameToLayer (App.Layers.Terrain);
@@ -228,20 +228,20 @@ namespace jalbevik.creatures.items
 
             // Walks up to the root transform. The root's position, seen from the cursor in the
             // root's own axes, tells which side of the body the limb is on.
-            var fxParent = parent;
-            while(fxParent != null) {
-                if (fxParent.transform.parent == null) {
+            var root = parent;
+            while(root != null) {
+                if (root.transform.parent == null) {
                     break;
                 }
-                fxParent = fxParent.transform.parent;
+                root = root.transform.parent;
             }
 
-            var fxDir = fxParent.InverseTransformDirection(fxParent.position - cursor.transform.position);
+            var rootDirection = root.InverseTransformDirection(root.position - cursor.transform.position);
             // Bend targets for the knee and foot, in cursor space, in units of `nodeLength`. With
             // `nodeLength` 1 on the positive side, the knee target is (0.4, -1, 0) and the foot
             // target is (0, -2, 0).
-            var knee = new Vector3(0.4f,-1,0);
-            var foot = new Vector3(0, -2,0);
+            var kneeOffset = new Vector3(0.4f,-1,0);
+            var footOffset = new Vector3(0, -2,0);
 
             if (lifeBlockData.LimbData.IsArachnid == false) {
                 if (angle < 10 && ignoreBaseSnap == false) {
@@ -251,9 +251,9 @@ namespace jalbevik.creatures.items
                 }
                 // On the negative-x side the knee and foot offsets are mirrored. The snapped base
                 // turns by PI/2 around its up, in the opposite direction to the other side.
-                if (fxDir.x < 0) {
-                    knee.x *= -1;
-                    foot.x *= -1;
+                if (rootDirection.x < 0) {
+                    kneeOffset.x *= -1;
+                    footOffset.x *= -1;
                     if (ignoreBaseSnap == false && angle < 10 ) {
                         cursor.transform.RotateAround(cursor.transform.up, Mathf.PI /2.0f);
                     }
@@ -274,16 +274,15 @@ namespace jalbevik.creatures.items
                     cursor.transform.rotation = Quaternion.LookRotation(forwardDir, upDir);
 
                 }
-                knee = new Vector3(0,-0.1f,0.4f);
-                foot = new Vector3(0,-0.5f,0.7f);
+                kneeOffset = new Vector3(0,-0.1f,0.4f);
+                footOffset = new Vector3(0,-0.5f,0.7f);
             }
 
 
 
-            // `footPosition` holds the knee target and `calfPosition` holds the foot target. The
-            // thigh aims at the first and the calf at the second.
-            var footPosition = cursor.transform.TransformPoint(knee * nodeLength);
-            var calfPosition = cursor.transform.TransformPoint(foot * nodeLength);
+            // The thigh aims at the knee target and the calf at the foot target.
+            var kneeTarget = cursor.transform.TransformPoint(kneeOffset * nodeLength);
+            var footTarget = cursor.transform.TransformPoint(footOffset * nodeLength);
 
             // Each segment is centred half a node length along its own forward. With `nodeLength`
             // 1, the thigh centre sits 0.5 from the cursor and the calf starts at 1.0, the end of
@@ -291,11 +290,11 @@ namespace jalbevik.creatures.items
             var offset = nodeLength / 2.0f; 
 
             thigh.transform.position = cursor.transform.position;
-            thigh.transform.LookAt(footPosition, lookDirWorld);
+            thigh.transform.LookAt(kneeTarget, lookDirWorld);
             thigh.transform.position += thigh.transform.forward * offset;
 
             calf.transform.position = thigh.transform.position + (thigh.transform.forward * offset);
-            calf.transform.LookAt(calfPosition, lookDirWorld);
+            calf.transform.LookAt(footTarget, lookDirWorld);
             calf.transform.position += calf.transform.forward * offset;
 
             // The foot sits at the end of the calf with the calf's rotation. It is then rolled
@@ -303,7 +302,7 @@ namespace jalbevik.creatures.items
             this.foot.transform.position = calf.transform.position + (calf.transform.forward * offset);
             this.foot.transform.rotation = calf.transform.rotation;
             
-            if (fxDir.x < 0) {
+            if (rootDirection.x < 0) {
                 this.foot.transform.RotateAround(this.foot.transform.forward, Mathf.PI /2.0f);
             } else {
                 this.foot.transform.RotateAround(this.foot.transform.forward, -Mathf.PI /2.0f);
@@ -537,8 +536,6 @@ namespace jalbevik.creatures.items
                                 }
                             }
 
-                            bool recursed = false;
-                            LifeBlockModel currentModel = beamResult.hitLifeBlock.Model;
                             var neckChain = LookingNeck.CheckDepthNonNeckBlocksOnly(idealParent.Attachable);
 
                             NeckPreview.Instance.Render(neckChain, cursor.transform.position, beamResult.hitLifeBlock);
@@ -640,7 +637,6 @@ namespace jalbevik.creatures.items
                     // Unlike the creature path, the raw hit point is used here with no push along
                     // the normal.
                     cursorLocalPositionInBlockBody = beamResult.hitLifeBlock.transform.InverseTransformPoint(beamResult.hit.point);
-                    var decentMultiplier = 1.0f;
                     var fenceBeamHelpers = cursor.transform.GetComponentsInChildren<FenceBeamHelper>();
                     foreach (FenceBeamHelper fbHelper in fenceBeamHelpers) {
                         fbHelper.CastBeams();
@@ -695,10 +691,10 @@ namespace jalbevik.creatures.items
                             }
 
                             // An overlap returns false but leaves the cursor visible and in place.
-                            var helpa = cursor.GetComponentInChildren<LifeBlockStructureHelper>();
-                            if (helpa != null) {
-                                var ff = helpa.CheckCollisions(target, true, lifeBlockData);
-                                if (!ff) {
+                            var structureHelper = cursor.GetComponentInChildren<LifeBlockStructureHelper>();
+                            if (structureHelper != null) {
+                                var placementAllowed = structureHelper.CheckCollisions(target, true, lifeBlockData);
+                                if (!placementAllowed) {
                                     return false;
                                 }
                             }
@@ -711,9 +707,9 @@ namespace jalbevik.creatures.items
         }
 
         /// <summary>
-        /// Returns the matching children, not a number. The list is empty when there are none.
+        /// Returns the matching children. The list is empty when there are none.
         /// </summary>
-        public List<LifeBlockModel> GetNumOfChildrenWithAllowAttachment(LifeBlockModel model) {
+        public List<LifeBlockModel> GetChildrenWithAllowAttachment(LifeBlockModel model) {
             List<LifeBlockModel> s = new List<LifeBlockModel>();
 
             foreach (var child in model.Children) {
@@ -881,7 +877,6 @@ namespace jalbevik.creatures.items
                 // Rotate it so your player looks at where you want to place the blokc.
                 if (lifeBlockData.IsStructure) {
                     orientation = LifeBlockModel.OrientationForVector(beamResult.hitLifeBlock.transform.InverseTransformDirection(beamResult.hit.normal));
-                    cursorLocalPositionInBlockBody = (cursorLocalPositionInBlockBody);
                 }
 
                 App.GlobalRPC.CreatureAddLifeBlock(target.controller.Entity.NetworkedObject.NetworkedId, beamResult.hitLifeBlock.Model.index, lifeBlockData.HashId, (int)orientation, cursorLocalPositionInBlockBody, rotationAroundZOrientation);
@@ -921,10 +916,10 @@ namespace jalbevik.creatures.items
 
                 // Repeats the preview's overlap check, so an overlapping placement is refused here
                 // as well.
-                var asda = cursor.GetComponentInChildren<LifeBlockStructureHelper>();
-                if (asda != null) {
-                    var ff = asda.CheckCollisions(target, true, lifeBlockData);
-                    if (!ff) {
+                var structureHelper = cursor.GetComponentInChildren<LifeBlockStructureHelper>();
+                if (structureHelper != null) {
+                    var placementAllowed = structureHelper.CheckCollisions(target, true, lifeBlockData);
+                    if (!placementAllowed) {
                         return false;
                     }
                 }
@@ -932,8 +927,6 @@ namespace jalbevik.creatures.items
                 cursorLocalPositionInBlockBody = cursor.transform.position;
 
                 App.GlobalRPC.CreatureAddLifeBlock(target.controller.Entity.NetworkedObject.NetworkedId, target.GetPlaneBlock().Model.index, lifeBlockData.HashId, (int)orientation, cursorLocalPositionInBlockBody, 0);
-                var rlayer = LayerMaskExtensions.Create(16);
-                RaycastHit h = new RaycastHit();
 
                 rotationAroundZOrientation = 0;
                 
@@ -992,7 +985,7 @@ namespace jalbevik.creatures.items
   
             RaycastHit[] hits = null;
 
-            hits = Physics.RaycastAll(ray.origin, ray.direction, 100, mask);
+            hits = Physics.RaycastAll(ray.origin, ray.direction, 100, creatureMask);
             
             List<RaycastHit> raycastHits = new List<RaycastHit>();
             raycastHits.AddRange(hits);
@@ -1026,7 +1019,7 @@ namespace jalbevik.creatures.items
             Ray ray = new Ray(Camera.main.transform.position, Camera.main.transform.forward);
             RaycastHit[] hits = null;
 
-            hits = Physics.RaycastAll(ray.origin, ray.direction, 100, mask2);
+            hits = Physics.RaycastAll(ray.origin, ray.direction, 100, structureMask);
 
             List<RaycastHit> raycastHits = new List<RaycastHit>();
             raycastHits.AddRange(hits);
