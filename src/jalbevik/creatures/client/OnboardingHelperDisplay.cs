@@ -195,8 +195,8 @@ namespace jalbevik.creatures.client {
                 {
                     tutorialHelper = trackObject.GetComponentInChildren<OnboardingHelperTutorialTrigger>(true).gameObject;
                 }
-                var ref1 = tutorialHelper.GetComponent<OnboardingHelperTutorialTrigger>();
-                ref1.display = this;
+                var trigger = tutorialHelper.GetComponent<OnboardingHelperTutorialTrigger>();
+                trigger.display = this;
             }
             gameObject.SetActive(false);
         }
@@ -266,32 +266,32 @@ namespace jalbevik.creatures.client {
                         // FriendIndex equals a threshold T, the result is T / (T + 0.05), just
                         // under 1, which falls in the "Almost there" band. Only a FriendIndex
                         // above T + 0.05 goes past 1 and reaches the friend texts.
-                        float threat = TrackObject.GetComponentInChildren<OnboardingHelperTutorialTrigger>(true).creatureControllerRef.empathicIntelligence.FriendIndex(App.LocalPlayer);
+                        float friendIndex = TrackObject.GetComponentInChildren<OnboardingHelperTutorialTrigger>(true).creatureControllerRef.empathicIntelligence.FriendIndex(App.LocalPlayer);
                         // Mood code for SetupMajor: 1 means angry at the player, 3 scared of the
                         // player, 2 the player's hostile entity is this creature, 4 sad, and 0
                         // none of these. The first matching check wins.
-                        float hunger = 0;
+                        float moodCode = 0;
                         // These lookups omit includeInactive, so unlike the ones above they only
                         // find an active trigger.
                         if (TrackObject.GetComponentInChildren<OnboardingHelperTutorialTrigger>().creatureControllerRef.ai.CurrentEmotion == jalbevik.creatures.ai.CreatureAI.EmotionalState.Angry && TrackObject.GetComponentInChildren<OnboardingHelperTutorialTrigger>().creatureControllerRef.ai.ThreatEntity == App.LocalPlayer)
                         {
-                            hunger = 1;
+                            moodCode = 1;
                         }
                         else if (TrackObject.GetComponentInChildren<OnboardingHelperTutorialTrigger>().creatureControllerRef.ai.CurrentEmotion == jalbevik.creatures.ai.CreatureAI.EmotionalState.Scared && TrackObject.GetComponentInChildren<OnboardingHelperTutorialTrigger>().creatureControllerRef.ai.ThreatEntity == App.LocalPlayer)
                         {
-                            hunger = 3;
+                            moodCode = 3;
                         }
                         else if (App.LocalPlayer.HostileEntity == TrackObject.GetComponentInChildren<OnboardingHelperTutorialTrigger>().creatureControllerRef)
                         {
-                            hunger = 2;
+                            moodCode = 2;
                         }
                         else if (TrackObject.GetComponentInChildren<OnboardingHelperTutorialTrigger>().creatureControllerRef.ai.CurrentEmotion == jalbevik.creatures.ai.CreatureAI.EmotionalState.Sad)
                         {
-                            hunger = 4;
+                            moodCode = 4;
                         }
 
-                        optional1 = threat / (jalbevik.creatures.entity.empathicintelligence.EmpathicIntelligence.HostileToFriendPettingIndex + 0.05f);
-                        optional2 = hunger;
+                        optional1 = friendIndex / (jalbevik.creatures.entity.empathicintelligence.EmpathicIntelligence.HostileToFriendPettingIndex + 0.05f);
+                        optional2 = moodCode;
                     }
 
 
@@ -342,7 +342,7 @@ namespace jalbevik.creatures.client {
         /// below 0.7, up to and including 1, and above 1 for the friend texts. For example, 0.5
         /// gives "Stay in sight".
         /// </summary>
-        public void SetupMajor(float dist, float optional1 = 0, float optional2 = 0, float md = 0)
+        public void SetupMajor(float dist, float optional1 = 0, float optional2 = 0, float threshold = 0)
         {
             ShowingDetails = true;
             switch (type)

@@ -104,11 +104,10 @@ namespace jalbevik.creatures.items
 			}
 		}
 
-		public void RemoteEquipItem(int equippedItemIndex)
+		public void RemoteEquipItem(int itemId)
 		{
-			// The argument is used as an item id; unknown ids are ignored, and the swap records
-			// slot 0.
-			ItemDefinition item = App.GameData.ItemManager.GetItemById(equippedItemIndex);
+			// Unknown ids are ignored, and the swap records slot 0.
+			ItemDefinition item = App.GameData.ItemManager.GetItemById(itemId);
 			if (item != null)
 			{
 				ChangeItem(item, 0);

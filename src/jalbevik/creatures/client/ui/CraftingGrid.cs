@@ -68,7 +68,7 @@ namespace jalbevik.creatures.client.ui
 			
 			foreach (var itemDef in App.GameData.ItemManager.Items.Values)
 			{
-				if (!itemDef.active || itemDef.id == 0) // 0 is ignored, being the placeholder `None` item
+				if (!itemDef.active || itemDef.id == ItemManager.ItemId_None) // 0 is ignored, being the placeholder `None` item
 				{
 					continue;
 				}
@@ -149,8 +149,8 @@ namespace jalbevik.creatures.client.ui
 		/// </summary>
 		private void CraftableItems() 
 		{
-			var insufficientItemsList = new List<InventorySlot>(); // all ingredients available
-			var someItemsList = new List<InventorySlot>(); // some ingredients not available
+			var craftableSlots = new List<InventorySlot>(); // all ingredients available
+			var partlyCraftableSlots = new List<InventorySlot>(); // some ingredients not available
 			
 			for (var i = 0; i < this.NumberOfSlots; i++)
 			{
@@ -159,7 +159,7 @@ namespace jalbevik.creatures.client.ui
 				
 				// With an empty component list canCraft would stay true, so skipping here keeps
 				// recipe-less items out.
-				if (!itemDef.active || itemDef.id == 0 || itemDef.recipeDefinition.recipeComponents.Count == 0)
+				if (!itemDef.active || itemDef.id == ItemManager.ItemId_None || itemDef.recipeDefinition.recipeComponents.Count == 0)
 				{
 					slot.gameObject.SetActive(false);
 					continue;
@@ -173,14 +173,14 @@ namespace jalbevik.creatures.client.ui
 					var foundIngredients = inventory.DoesInventoryContainIngredients (ingredient.validItemIds, ingredient.itemInstances);
 					
 					canCraft &= foundIngredients == Inventory.FoundIngredients.All;
-					canCraft &= itemDef.recipeDefinition.requiredCraftingStructure == 0 || itemDef.recipeDefinition.requiredCraftingStructure == ActiveMode;
+					canCraft &= itemDef.recipeDefinition.requiredCraftingStructure == ItemRecipeDefinition.RequiredCraftingStructure.None || itemDef.recipeDefinition.requiredCraftingStructure == ActiveMode;
 					
 					canSomeCraft |= (foundIngredients == Inventory.FoundIngredients.All || foundIngredients == Inventory.FoundIngredients.Some);
 				}
 				
 				if (canCraft)
 				{
-					insufficientItemsList.Add(slot);
+					craftableSlots.Add(slot);
 					
 					slot.gameObject.SetActive(true);
 					slot.EnableSlot();
@@ -188,7 +188,7 @@ namespace jalbevik.creatures.client.ui
 				}
 				else if (canSomeCraft)
 				{
-					someItemsList.Add(slot);
+					partlyCraftableSlots.Add(slot);
 
 					slot.gameObject.SetActive(true);
 					slot.DisableSlot();
@@ -202,26 +202,26 @@ namespace jalbevik.creatures.client.ui
 			
 			// Fully craftable slots take the first sibling positions by name, partly craftable
 			// ones follow, and hidden slots end up after both.
-			insufficientItemsList.Sort(delegate(InventorySlot x, InventorySlot y)
+			craftableSlots.Sort(delegate(InventorySlot x, InventorySlot y)
 			{
 				return x.Item.ItemDefinition().itemName.CompareTo(y.Item.ItemDefinition().itemName);
 			});
 			
-			someItemsList.Sort (delegate(InventorySlot x, InventorySlot y)
+			partlyCraftableSlots.Sort (delegate(InventorySlot x, InventorySlot y)
 			{
 				return x.Item.ItemDefinition().itemName.CompareTo(y.Item.ItemDefinition().itemName);
 			});
 			
 			var siblingIndex = 0;
 			
-			for (var i = 0; i < insufficientItemsList.Count; i++) 
+			for (var i = 0; i < craftableSlots.Count; i++) 
 			{
-				insufficientItemsList[i].transform.SetSiblingIndex(siblingIndex++);
+				craftableSlots[i].transform.SetSiblingIndex(siblingIndex++);
 			}
 			
-			for (var i = 0; i < someItemsList.Count; i++) 
+			for (var i = 0; i < partlyCraftableSlots.Count; i++) 
 			{
-				someItemsList[i].transform.SetSiblingIndex(siblingIndex++);
+				partlyCraftableSlots[i].transform.SetSiblingIndex(siblingIndex++);
 			}
 			
 			// Runs after ordering and only on shown slots: Stove keeps Food, Workbench keeps the
