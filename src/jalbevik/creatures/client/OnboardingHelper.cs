@@ -443,7 +443,7 @@ namespace jalbevik.creatures.client
 
             triggers.Clear();
 
-            var mask = LayerMaskExtensions.Create("TutorialTrigger", "NonblockMove");
+            var mask = LayerMaskExtensions.Create(App.Layers.TutorialTrigger, App.Layers.NonblockMove);
 
             Camera mainCam = Camera.main;
             // The sphere has radius 15 and its centre is 15 units along the camera's forward

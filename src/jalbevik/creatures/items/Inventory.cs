@@ -126,7 +126,7 @@ namespace jalbevik.creatures.items
 			}
 			foreach (InventoryItem item in inventoryItems)
 			{
-				if (item.ItemId == 0)
+				if (item.ItemId == ItemManager.ItemId_None)
 				{
 					item.ConfigureItem(itemId, 1, durability);
 					return true;
@@ -151,7 +151,7 @@ namespace jalbevik.creatures.items
 				if (item.crafting)
 				{
 					count = itemDef.recipeDefinition.recipeYield;
-					if ((cursorItem.ItemId != 0 && held == 0) || held + count > itemDef.stackLimit)
+					if ((cursorItem.ItemId != ItemManager.ItemId_None && held == 0) || held + count > itemDef.stackLimit)
 					{
 						return;
 					}
@@ -175,7 +175,7 @@ namespace jalbevik.creatures.items
 				}
 				cursorItem.ConfigureItem(item.ItemId, Mathf.Min(held + count, itemDef.stackLimit), itemDef.durability);
 			}
-			else if (cursorItem.ItemId != 0 && cursorItem.ItemId == item.ItemId)
+			else if (cursorItem.ItemId != ItemManager.ItemId_None && cursorItem.ItemId == item.ItemId)
 			{
 				int moved = Mathf.Min(cursorItem.Instances, item.ItemDefinition().stackLimit - item.Instances);
 				if (moved > 0)

@@ -18,7 +18,7 @@ namespace jalbevik.creatures.networking
 
         void Awake()
         {
-            explosionMask = LayerMask.GetMask(new string[] { "NonblockMove", "BlockMove" });
+            explosionMask = LayerMask.GetMask(new string[] { App.Layers.NonblockMove, App.Layers.BlockMove });
         }
 
         public void Explosion(Vector3 position, ulong spawningEntityNetworkId)

@@ -65,7 +65,7 @@ namespace jalbevik.creatures.client.ui
 			{
 				var itemDef = item.ItemDefinition();
 
-				if (itemDef.id != 0) 
+				if (itemDef.id != ItemManager.ItemId_None) 
 				{
 					var infoTextList = new List<string>();
 

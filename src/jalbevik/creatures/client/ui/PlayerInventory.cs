@@ -68,7 +68,7 @@ namespace jalbevik.creatures.client.ui
 
 			if (item.SlotIndex == Inventory.SlotCursorIndex)
 			{
-				if (inventory.cursorItem.ItemId == 0)
+				if (inventory.cursorItem.ItemId == ItemManager.ItemId_None)
 				{
 					showCursor = false;
 					GameUI.PlayItemPlacedSound();
