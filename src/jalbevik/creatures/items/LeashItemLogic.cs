@@ -249,7 +249,7 @@ namespace jalbevik.creatures.items
         }
 
         /// <summary>
-        /// Called from GlobalCommandManager to attach leash rope
+        /// Called from GlobalRPC to attach leash rope
         /// </summary>
         /// <param name="target"></param>
         public void AttachLeashNetworkCallback(CreatureController target)
@@ -278,7 +278,7 @@ namespace jalbevik.creatures.items
         }
 
         /// <summary>
-        /// Called from GlobalCommandManager to unattach leash rope
+        /// Called from GlobalRPC to unattach leash rope
         /// </summary>
         /// <param name="target"></param>
         public void UnattachLeashNetworkCallback(CreatureController target)
