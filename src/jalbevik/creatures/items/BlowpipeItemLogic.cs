@@ -80,7 +80,7 @@ namespace jalbevik.creatures.items
 		{
 			// Spawning is asynchronous; the throw runs in the callback once the entity exists.
 			App.EntityFactory.InstantiateItem(dartItemId, itemController.characterGameObject.transform.position, Quaternion.identity, playerController, itemPrefab, -1, -1, (ent) => {
-				itemEntity = (jalbevik.creatures.entity.ItemEntity)ent;
+				itemEntity = ent;
 				callback();
 			});
 		}

@@ -159,14 +159,14 @@ namespace jalbevik.creatures.items
 			// Each value is cast to a byte, so ids and counts must lie between 0 and 255.
 			writer.Write((byte)toWrite.itemId);
 			writer.Write((byte)toWrite.instances);
-			writer.Write((float)toWrite.durability);
+			writer.Write(toWrite.durability);
 		}
 
 		public static InventoryItem ReadData(BinaryReader reader)
 		{
 			int itemId = (int)reader.ReadByte();
 			int instances = (int)reader.ReadByte();
-			float durability = (float)reader.ReadSingle();
+			float durability = reader.ReadSingle();
 
 			// The item read back has no slot or inventory attached.
 			return new InventoryItem(itemId, instances, durability);

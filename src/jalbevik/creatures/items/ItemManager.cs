@@ -31,7 +31,7 @@ namespace jalbevik.creatures.items
 			JSON parse = new JSON();
 			parse.serialized = rawtxt.text;
 
-			string meta = (string)parse.ToString("meta");
+			string meta = parse.ToString("meta");
 
 			// The top-level meta field must equal "items"; otherwise an error is logged and null
 			// is returned.
@@ -41,7 +41,7 @@ namespace jalbevik.creatures.items
 				return null;
 			}
 
-			return (JSON)parse.ToJSON("items");
+			return parse.ToJSON("items");
 		}
 
 		public Dictionary<int, ItemDefinition> Items {
@@ -99,15 +99,15 @@ namespace jalbevik.creatures.items
 			{
 				JSON itemJson = allItems.ToJSON(item);
 
-				int					itemId = (int)itemJson.ToInt("itemId");
+				int					itemId = itemJson.ToInt("itemId");
 				ItemLogicType		itemLogicType = itemJson.ToString("itemLogicType").ToEnum<ItemLogicType>();
-				int					stackLimit = (int)itemJson.ToInt("stackLimit");
+				int					stackLimit = itemJson.ToInt("stackLimit");
 				string				characterPrefab = itemJson.ToString("characterPrefab");
 				string				fpsPrefab = itemJson.ToString("fpsPrefab");
 				string				itemName = itemJson.ToString("name");
 				string				iconImage = itemJson.ToString("icon");
 				EntityType			itemEntityType = itemJson.ToString("itemEntityType").ToEnum<EntityType>();
-				int					attackRating = (int)itemJson.ToInt("attackRating");
+				int					attackRating = itemJson.ToInt("attackRating");
 				// Example: a data value of 0.25 is stored as 0.75.
 				float				curiosityRating = 1.0f - itemJson.ToFloat("curiosityRating");
 				float				durability = itemJson.ToFloat("durability");

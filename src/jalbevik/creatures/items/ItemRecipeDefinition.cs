@@ -41,7 +41,7 @@ namespace jalbevik.creatures.items
 			}
 			else
 			{
-				record.recipeYield = (int)j.ToInt("recipeYield");
+				record.recipeYield = j.ToInt("recipeYield");
 			}
 
 			// An empty string means no structure is required; any other value is parsed into the
@@ -77,9 +77,9 @@ namespace jalbevik.creatures.items
 				foreach (string key in validItems.ToDictionary().Keys)
 				{
 					JSON element = (JSON)validItems[key];
-					recipe.validItemIds.Add((int)element.ToInt("id"));
+					recipe.validItemIds.Add(element.ToInt("id"));
 				}
-				recipe.itemInstances = (int)j.ToInt("amount");
+				recipe.itemInstances = j.ToInt("amount");
 
 				return recipe;
 			}

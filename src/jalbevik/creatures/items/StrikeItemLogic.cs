@@ -333,7 +333,7 @@ namespace jalbevik.creatures.items
 					    ((CreatureController)creature).ActiveState == CreatureController.ControllerState.PlayerControlled) {
 						return null;
 					}
-					return (ICreature)creature;
+					return creature;
 				}
 			}
 			

@@ -55,7 +55,7 @@ namespace jalbevik.creatures.client.ui
 		{
 			String patternStrict = @"^[\w!#$%&'*+\-/=?\^_`{|}~]+(\.[\w!#$%&'*+\-/=?\^_`{|}~]+)*" + "@" + @"((([\-\w]+\.)+[a-zA-Z]{2,4})|(([0-9]{1,3}\.){3}[0-9]{1,3}))$";
 			Regex reStrict = new Regex(patternStrict);
-			var email = (emailInput as InputField).text;
+			var email = emailInput.text;
 			bool isStrictMatch = reStrict.Match(email).Success;
 			if (isStrictMatch)
 			{

@@ -26,12 +26,11 @@ namespace jalbevik.creatures.client.ui
 		{
 			base.OnShow();
 
-			string b = "helpDisplayed";
-			Dictionary<string, object> a = new Dictionary<string, object>();
-			a.Add("gameTime", Mathf.RoundToInt(Time.time - App.GameStartedTime));
-			a.Add("gameMode", App.GameplayTypeInt);
-			a.Add("steamID", Analytics.steamID);
-			Analytics.Track(b, a);
+			Dictionary<string, object> properties = new Dictionary<string, object>();
+			properties.Add("gameTime", Mathf.RoundToInt(Time.time - App.GameStartedTime));
+			properties.Add("gameMode", App.GameplayTypeInt);
+			properties.Add("steamID", Analytics.steamID);
+			Analytics.Track("helpDisplayed", properties);
 		}
 
 		public override void UIUpdate()

@@ -77,12 +77,11 @@ namespace jalbevik.creatures.client.ui
 			App.UI.PopWindow();
 			App.SetActiveState(App.AppStateType.Menu);
 
-			string b = "saveAndQuit";
-			Dictionary<string, object> a = new Dictionary<string, object>();
-			a.Add("gameTime", Mathf.RoundToInt(Time.time - App.GameStartedTime));
-			a.Add("gameMode", App.GameplayTypeInt);
-			a.Add("steamID", Analytics.steamID);
-			Analytics.Track(b, a);
+			Dictionary<string, object> properties = new Dictionary<string, object>();
+			properties.Add("gameTime", Mathf.RoundToInt(Time.time - App.GameStartedTime));
+			properties.Add("gameMode", App.GameplayTypeInt);
+			properties.Add("steamID", Analytics.steamID);
+			Analytics.Track("saveAndQuit", properties);
 		}
 
 		public override void OnShow()

@@ -98,10 +98,9 @@ namespace jalbevik.creatures.client.ui
 			// does nothing.
 			if ( App.ChunkManager.SavedGameExists(selectedSavedGame.SavedGameName) ) {
 				// create Server state with correct replacements
-				var state = (int)App.AppStateType.Server;
 				var replacementParameters = new Dictionary<string, object>();
 				replacementParameters.Add ( "LoadGame", selectedSavedGame.SavedGameName );
-				App.SetActiveState( (App.AppStateType)state, replacementParameters );
+				App.SetActiveState( App.AppStateType.Server, replacementParameters );
 			}
 		}
 

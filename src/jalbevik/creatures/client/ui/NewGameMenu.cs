@@ -72,12 +72,11 @@ namespace jalbevik.creatures.client.ui
 			GameUI.PlayMenuDismissSound();
 
 			// create Server state with correct replacements
-			var state = (int)App.AppStateType.Server;
 			var replacementParameters = new Dictionary<string, object>();
 			replacementParameters.Add("GameMode", mode.ToString());
 			replacementParameters.Add("SaveName", nameInputField.text);
 
-			App.SetActiveState( (App.AppStateType)state, replacementParameters );
+			App.SetActiveState( App.AppStateType.Server, replacementParameters );
 		}
 
 		void ReturnToMainMenu()

@@ -116,15 +116,14 @@ namespace jalbevik.creatures.client.ui
 		{
 			base.OnShow ();
 			
-			var type = "optionsDisplayed";
-			var replacementParameters = new Dictionary<string, object>();
-			replacementParameters.Add( "gameMode", App.GameplayTypeInt );
+			var properties = new Dictionary<string, object>();
+			properties.Add( "gameMode", App.GameplayTypeInt );
 			// Rounded to whole seconds; Time.time 125.6 with a start time of 20 gives 105.6, sent
 			// as 106.
-			replacementParameters.Add( "gameTime", Mathf.RoundToInt(Time.time - App.GameStartedTime) );
-			replacementParameters.Add( "steamID", Analytics.steamID );
+			properties.Add( "gameTime", Mathf.RoundToInt(Time.time - App.GameStartedTime) );
+			properties.Add( "steamID", Analytics.steamID );
 
-			Analytics.Track (type, replacementParameters);
+			Analytics.Track ("optionsDisplayed", properties);
 		}
 	}
 }
