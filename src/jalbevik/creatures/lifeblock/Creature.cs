@@ -299,13 +299,9 @@ public class Creature : MonoBehaviour {
 			for (int x = 0; x < block.Data.StructureData.Width; ++x) {
 				for (int y = 0; y < block.Data.StructureData.Height; ++y) {
 					for (int z = 0; z < block.Data.StructureData.Depth; ++z) {
-						float incren = (float)0.5;
-						float incren2 = (float)0.5;
-						float incren3 = (float)0.5;
-
-						float X = (float)x - ((float)block.Data.StructureData.Width * (float)0.5) + incren;
-						float Y = (float)y - ((float)block.Data.StructureData.Height * (float)0.5) + incren2;
-						float Z = (float)z - ((float)block.Data.StructureData.Depth * (float)0.5) + incren3;
+						float X = x - (block.Data.StructureData.Width * 0.5f) + 0.5f;
+						float Y = y - (block.Data.StructureData.Height * 0.5f) + 0.5f;
+						float Z = z - (block.Data.StructureData.Depth * 0.5f) + 0.5f;
 						var v = Vector3.zero;
 						v.x += X;
 						v.y += Y;
@@ -338,20 +334,15 @@ public class Creature : MonoBehaviour {
 	/// Builds keys the same way AddStructureBlockToMap does, and deletes any that exist.
 	/// </summary>
 	public void RemoveStructureBlockFromMap(LifeBlockModel block) {
-		bool isZAligned = false;
-		if ((Vector3.Angle(Vector3.forward, block.lifeBlock.transform.forward) < 10) || (Vector3.Angle(Vector3.forward, block.lifeBlock.transform.forward) > 170)){
-			isZAligned = true;
-		}
-		
 		if (blocks.Count > 0){
 			Vector3 acPos = GetPlaneBlock().transform.InverseTransformPoint(block.lifeBlock.transform.position);
 			Debug.Log (acPos);
 			for (int x = 0; x < block.Data.StructureData.Width; ++x) {
 				for (int y = 0; y < block.Data.StructureData.Height; ++y) {
 					for (int z = 0; z < block.Data.StructureData.Depth; ++z) {
-						float X = (float)x - ((float)block.Data.StructureData.Width * (float)0.5) + (float)0.5;
-						float Y = (float)y - ((float)block.Data.StructureData.Height * (float)0.5) + (float)0.5;
-						float Z = (float)z - ((float)block.Data.StructureData.Depth * (float)0.5) + (float)0.5;
+						float X = x - (block.Data.StructureData.Width * 0.5f) + 0.5f;
+						float Y = y - (block.Data.StructureData.Height * 0.5f) + 0.5f;
+						float Z = z - (block.Data.StructureData.Depth * 0.5f) + 0.5f;
 						Vector3 v = Quaternion.AngleAxis(Vector3.Angle(Vector3.forward, block.lifeBlock.transform.forward), Vector3.up) * new Vector3(X, Y, Z) + acPos;
 						string k = (Mathf.Floor(v.x) - 1) + "," + (Mathf.Floor(v.y) - 1) + "," + (Mathf.Floor(v.z) - 1);
 						if(Map.ContainsKey(k)) {
@@ -408,11 +399,6 @@ public class Creature : MonoBehaviour {
 	/// columns with offsets -1, 0 and 1.
 	/// </summary>
 	public List<LifeBlockModel> ConsiderIslandsToRemove(LifeBlockModel block){
-		bool isZAligned = false;
-		if ((Vector3.Angle(Vector3.forward, block.lifeBlock.transform.forward) < 10) || (Vector3.Angle(Vector3.forward, block.lifeBlock.transform.forward) > 170)){
-			isZAligned = true;
-		}
-		
 		List<LifeBlockModel> suspectIslands = new List<LifeBlockModel>();
 		if (blocks.Count > 0){
 			Vector3 acPos = GetPlaneBlock().transform.InverseTransformPoint(block.lifeBlock.transform.position);
@@ -420,9 +406,9 @@ public class Creature : MonoBehaviour {
 			for (int x = 0; x < block.Data.StructureData.Width+2; ++x) {
 				for (int y = 0; y < block.Data.StructureData.Height+2; ++y) {
 					for (int z = 0; z < block.Data.StructureData.Depth+2; ++z) {
-						float X = (float)x - ((float)(block.Data.StructureData.Width+2) * (float)0.5) + (float)0.5;
-						float Y = (float)y - ((float)(block.Data.StructureData.Height+2) * (float)0.5) + (float)0.5;
-						float Z = (float)z - ((float)(block.Data.StructureData.Depth+2) * (float)0.5) + (float)0.5;
+						float X = x - ((block.Data.StructureData.Width+2) * 0.5f) + 0.5f;
+						float Y = y - ((block.Data.StructureData.Height+2) * 0.5f) + 0.5f;
+						float Z = z - ((block.Data.StructureData.Depth+2) * 0.5f) + 0.5f;
 						Vector3 v = Quaternion.AngleAxis(Vector3.Angle(Vector3.forward, block.lifeBlock.transform.forward), Vector3.up) * new Vector3(X, Y, Z) + acPos;
 						string k = (Mathf.Floor(v.x) - 1) + "," + (Mathf.Floor(v.y) - 1) + "," + (Mathf.Floor(v.z) - 1);
 						if(Map.ContainsKey(k) && !suspectIslands.Contains(Map[k])) {
@@ -641,47 +627,44 @@ public class Creature : MonoBehaviour {
 	/// y span, z span). Example: blocks at x 0 and 4 give an x span of 4.
 	/// </summary>
 	void AproxminateCreatureBounds() {
-		float verticals = float.MaxValue;
-		float verticalE = float.MinValue;
-		float hholdz = float.MaxValue;
-		float hholdzz = float.MinValue;
-		float hv = float.MaxValue;
-		float hvv = float.MinValue;
+		float minY = float.MaxValue;
+		float maxY = float.MinValue;
+		float minX = float.MaxValue;
+		float maxX = float.MinValue;
+		float minZ = float.MaxValue;
+		float maxZ = float.MinValue;
 		
 		for(int i = 0; i < blocks.Count; i++) {
 			LifeBlock block = blocks[i];
-			float vertical = block.transform.position.y;
-			float verticalE2 = block.transform.position.y;
-			if(verticals>vertical) { 
-				verticals = vertical; 
+			float y = block.transform.position.y;
+			if(minY>y) { 
+				minY = y; 
 			}
-			if(verticalE<verticalE2) { 
-				verticalE = verticalE2; 
+			if(maxY<y) { 
+				maxY = y; 
 			}
 
 
-			float hhh = block.transform.position.x;
-			float hhhh = block.transform.position.x;
-			if(hholdz>hhh) { 
-				hholdz = hhh; 
+			float x = block.transform.position.x;
+			if(minX>x) { 
+				minX = x; 
 			}
-			if(hholdzz<hhhh) { 
-				hholdzz = hhhh; 
+			if(maxX<x) { 
+				maxX = x; 
 			}
 			
-			float hdh = block.transform.position.z;
-			float hdhh = block.transform.position.z;
-			if(hv>hdh) { 
-				hv = hdh; 
+			float z = block.transform.position.z;
+			if(minZ>z) { 
+				minZ = z; 
 			}
-			if(hvv<hdhh) { 
-				hvv = hdhh; 
+			if(maxZ<z) { 
+				maxZ = z; 
 			}
 		}
-		var vert = verticalE - verticals;
-		var hor = hholdzz - hholdz;
-		var hor2 = hvv - hv;
-		creatureBounds = new Vector3(hor,vert,hor2);
+		var ySpan = maxY - minY;
+		var xSpan = maxX - minX;
+		var zSpan = maxZ - minZ;
+		creatureBounds = new Vector3(xSpan,ySpan,zSpan);
 	}
 
 	public Vector3 CreatureBounds {
@@ -1054,7 +1037,7 @@ public class Creature : MonoBehaviour {
 	List<LifeBlock> PreciseFindVoxelNeighbours(LifeBlock newLifeBlock, List<LifeBlock> voxelBlocksToCheck, List<Vector3> offsets)
 	{
 		//Whittle our way down through the already known voxels
-		float range = .75f * (float)(newLifeBlock.Model.Data.VoxelMultiplier) ;
+		float range = .75f * newLifeBlock.Model.Data.VoxelMultiplier ;
 		Debug.Log("RANGE" + range);
 		// Collects each candidate whose TPose helper lies within range on all three axes of any
 		// offset, measured in the new block's TPose helper space. A block near several offsets is
@@ -1062,15 +1045,15 @@ public class Creature : MonoBehaviour {
 		List<LifeBlock> preciseVoxelBlocks = new List<LifeBlock>();
 		foreach (var offset in offsets) {
 			foreach (LifeBlock block in voxelBlocksToCheck) {
-				bool farEnough = true;
+				bool withinRange = true;
 				
 				Vector3 transformedPos = newLifeBlock.gameObject.GetComponent<Draggable>().TPoseHelper.transform.InverseTransformPoint(block.GetComponent<Draggable>().TPoseHelper.transform.position) - offset;
 				//if any of the block isn't near enough
 				//ie if the vector from the lifeblock to the current gridposition is not as close as the range
 				if (transformedPos.x < -range || transformedPos.x > range || transformedPos.y < -range || transformedPos.y > range || transformedPos.z < -range || transformedPos.z > range ) {
-					farEnough = false;
+					withinRange = false;
 				}
-				if (farEnough && !preciseVoxelBlocks.Contains(block)) {
+				if (withinRange && !preciseVoxelBlocks.Contains(block)) {
 					preciseVoxelBlocks.Add(block);
 				}
 			}
@@ -1140,14 +1123,14 @@ public class Creature : MonoBehaviour {
 		List<LifeBlock> voxelSpecialBlocks = new List<LifeBlock>();
 
 		foreach(LifeBlock block in blocks) {
-			bool farEnough = true;
+			bool withinRange = true;
 			
 			if( block.GetComponent<Draggable>() != null) {
 						Vector3 offset = observer.GetComponent<Draggable>().TPoseHelper.transform.InverseTransformPoint(block.GetComponent<Draggable>().TPoseHelper.transform.position) - loffset;
 						if (offset.x < -range || offset.x > range || offset.y < -range || offset.y > range || offset.z < -range || offset.z > range) {
-							farEnough = false;
+							withinRange = false;
 						}
-							if(farEnough && block.Model.Data.IsVoxelable && block.Model.Data.HashId == newLifeBlockData.HashId && !voxelSpecialBlocks.Contains(block)) {
+							if(withinRange && block.Model.Data.IsVoxelable && block.Model.Data.HashId == newLifeBlockData.HashId && !voxelSpecialBlocks.Contains(block)) {
 							voxelSpecialBlocks.Add(block);
 						}
 				}
