@@ -8,7 +8,7 @@ using jalbevik.creatures.lifeblock;
 public class ChickenFoot : MonoBehaviour
 {
 	
-	public float PhaseMultiplier;
+	public float PhaseOffset;
 	public Creature Creature;
 	public float Phase;
 
@@ -20,7 +20,7 @@ public class ChickenFoot : MonoBehaviour
 	void FixedUpdate () {
 		var speed = Creature.GetComponent<com.jalbevik.practicalik.AttachableManager>().GlobalSpeed * 0.1f;
 		// The sine term spans ±10, so the tilt stays between 170 and 190 degrees.
-		transform.localEulerAngles = new Vector3(180f - Mathf.Sin(Phase+PhaseMultiplier)*10, 0, 0);
+		transform.localEulerAngles = new Vector3(180f - Mathf.Sin(Phase+PhaseOffset)*10, 0, 0);
 		Phase+=speed;
 	}
 

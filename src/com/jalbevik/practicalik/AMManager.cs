@@ -14,8 +14,6 @@ namespace com.jalbevik.practicalik
 {
     public class AMManager : MonoBehaviour
     {
-        int c = 0;
-
         /// <summary>
         /// Number of fixed steps the previous full pass yielded for; it feeds the multiplier passed
         /// to SelfUpdate.

@@ -350,9 +350,9 @@ namespace com.jalbevik.practicalik
                     }
                     else
                     {
-                        var dirToParent = lastTarget - nodeObj.transform.position;
+                        var toAimPoint = lastTarget - nodeObj.transform.position;
 
-                        float angleTo = Vector3.Angle(nodeObj.transform.forward, dirToParent);
+                        float angleTo = Vector3.Angle(nodeObj.transform.forward, toAimPoint);
 
 
                         // The head's blend weight follows its angle to the aim direction. For

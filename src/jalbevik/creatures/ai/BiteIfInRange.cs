@@ -290,9 +290,9 @@ namespace jalbevik.creatures.ai
 
 			// The damage is rolled between 70% and 100% of the total (7.525 to 10.75 in the
 			// example above), then multiplied by the size factor.
-			float minPoints = Random.Range(totalBitePoints - (totalBitePoints * 0.3f), totalBitePoints) * Creature.SizeFactor(controller.Creature.Size);
+			float bitePoints = Random.Range(totalBitePoints - (totalBitePoints * 0.3f), totalBitePoints) * Creature.SizeFactor(controller.Creature.Size);
 
-			controller.CreatureBite(targetEntity.Value, minPoints, mouth.Model.index);
+			controller.CreatureBite(targetEntity.Value, bitePoints, mouth.Model.index);
 		}
 	}
 }

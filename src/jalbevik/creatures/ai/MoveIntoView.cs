@@ -103,8 +103,8 @@ namespace jalbevik.creatures.ai
     {
         // Determine where to move the agent. This allows the predicted target position
         // to become more accurate the closer the agent gets to the target.
-        Vector3 controllerToTarget = targetEntity.Value.transform.position + targetEntity.Value.transform.forward * 5;
-        float distance = (controllerToTarget - controller.transform.position).magnitude;
+        Vector3 pointAheadOfTarget = targetEntity.Value.transform.position + targetEntity.Value.transform.forward * 5;
+        float distance = (pointAheadOfTarget - controller.transform.position).magnitude;
         float speed = controller.motor.MovementVelocity.magnitude;
 
         // Calculate if we should look ahead a specified amount of time or if we should assume the move time
@@ -118,8 +118,8 @@ namespace jalbevik.creatures.ai
             distPrediction = distance / speed * targetDistPredictionMult.Value;
         }
         // The agent should move towards the target's predicted destination
-        var past = hasTargetPosition ? targetPosition : controllerToTarget;
-        targetPosition = controllerToTarget;
+        var past = hasTargetPosition ? targetPosition : pointAheadOfTarget;
+        targetPosition = pointAheadOfTarget;
         hasTargetPosition = true;
         return targetPosition + (targetPosition - past) * distPrediction;
     }

@@ -182,7 +182,7 @@ namespace jalbevik.creatures.entity
 			}
 		}
 
-		void re(ItemEntity itemEntity)
+		void OnDropSpawned(ItemEntity itemEntity)
         {
 			if (this != null)
 			{ // accounting for multiple entities within chunks damage event breakable could have been destroyed instantly due to

@@ -97,8 +97,8 @@ namespace jalbevik.creatures.entity
 			// RaycastAll returns hits in no set order, so they are sorted nearest first before the
 			// search.
 			Ray ray = new Ray(player.CameraPosition, player.CameraRotation * Vector3.forward);
-			RaycastHit[] rayToRightHits = Physics.RaycastAll(ray, distance, layerMask.value);
-			System.Collections.Generic.List<RaycastHit> hits = new System.Collections.Generic.List<RaycastHit>(rayToRightHits);
+			RaycastHit[] rawHits = Physics.RaycastAll(ray, distance, layerMask.value);
+			System.Collections.Generic.List<RaycastHit> hits = new System.Collections.Generic.List<RaycastHit>(rawHits);
 
 			hits.Sort((r1, r2) =>
 			{
@@ -143,8 +143,8 @@ namespace jalbevik.creatures.entity
 		public static jalbevik.creatures.lifeblock.ICreature GetCreatureAtCameraForward(PlayerController player, LayerMask layerMask, out RaycastHit outHit, float distance = float.PositiveInfinity, IEntity ignoreEntity = null)
 		{
 			Ray ray = new Ray(player.CameraPosition, player.CameraRotation * Vector3.forward);
-			RaycastHit[] rayToRightHits = Physics.RaycastAll(ray, distance, layerMask.value);
-			System.Collections.Generic.List<RaycastHit> hits = new System.Collections.Generic.List<RaycastHit>(rayToRightHits);
+			RaycastHit[] rawHits = Physics.RaycastAll(ray, distance, layerMask.value);
+			System.Collections.Generic.List<RaycastHit> hits = new System.Collections.Generic.List<RaycastHit>(rawHits);
 
 			hits.Sort((r1, r2) => 
 			{
@@ -176,8 +176,8 @@ namespace jalbevik.creatures.entity
 		{
 			// Starts 1 unit above the player's position but aims along the camera's rotation.
 			Ray ray = new Ray(player.transform.position + Vector3.up, player.CameraRotation * Vector3.forward);
-			RaycastHit[] rayToRightHits = Physics.RaycastAll(ray, distance, layerMask.value);
-			System.Collections.Generic.List<RaycastHit> hits = new System.Collections.Generic.List<RaycastHit>(rayToRightHits);
+			RaycastHit[] rawHits = Physics.RaycastAll(ray, distance, layerMask.value);
+			System.Collections.Generic.List<RaycastHit> hits = new System.Collections.Generic.List<RaycastHit>(rawHits);
 
 			hits.Sort((r1, r2) =>
 			{
@@ -224,8 +224,8 @@ namespace jalbevik.creatures.entity
 			// The cast starts radius units ahead along the player's forward; unlike the ray
 			// version it has no layer 16 stop.
 			Ray ray = new Ray(player.transform.position + Vector3.up + player.transform.forward * radius, player.CameraRotation * Vector3.forward);
-			RaycastHit[] rayToRightHits = Physics.SphereCastAll(ray, radius, distance, layerMask.value);
-			System.Collections.Generic.List<RaycastHit> hits = new System.Collections.Generic.List<RaycastHit>(rayToRightHits);
+			RaycastHit[] rawHits = Physics.SphereCastAll(ray, radius, distance, layerMask.value);
+			System.Collections.Generic.List<RaycastHit> hits = new System.Collections.Generic.List<RaycastHit>(rawHits);
 
 			hits.Sort((r1, r2) =>
 			{

@@ -97,21 +97,20 @@ namespace jalbevik.creatures.entity
             appearance.transform.localPosition = Vector3.zero;
             appearance.transform.localRotation = Quaternion.identity;
             colliders = appearance.GetComponentsInChildren<Collider>(true);
-            Collider[] array = colliders;
-            for (int i = 0; i < array.Length; i++)
+            for (int i = 0; i < colliders.Length; i++)
             {
-                Collider collider = array[i];
+                Collider collider = colliders[i];
                 collider.enabled = true;
             }
-            LayerMask layerMask = LayerMask.NameToLayer(App.Layers.NonblockMove);
-            base.gameObject.layer = layerMask;
-            Transform[] componentsInChildren = base.gameObject.GetComponentsInChildren<Transform>();
-            for (int j = 0; j < componentsInChildren.Length; j++)
+            LayerMask nonblockMoveLayer = LayerMask.NameToLayer(App.Layers.NonblockMove);
+            base.gameObject.layer = nonblockMoveLayer;
+            Transform[] transforms = base.gameObject.GetComponentsInChildren<Transform>();
+            for (int j = 0; j < transforms.Length; j++)
             {
-                Transform child = componentsInChildren[j];
+                Transform child = transforms[j];
                 if (child.gameObject.layer != LayerMask.NameToLayer(App.Layers.IgnoreRaycast))
                 {
-                    child.gameObject.layer = layerMask;
+                    child.gameObject.layer = nonblockMoveLayer;
                 }
             }
             SimpleNetworkedMonoBehavior simpleNetworkedMonoBehavior = SimpleNetworkedMonoBehavior.Locate(spawningEntityNetworkId);
@@ -147,34 +146,34 @@ namespace jalbevik.creatures.entity
             }
             if (itemById.logicType == ItemLogicType.LifeBlock)
             {
-                DynamicBone componentInChildren = appearance.GetComponentInChildren<DynamicBone>();
-                if (componentInChildren)
+                DynamicBone dynamicBone = appearance.GetComponentInChildren<DynamicBone>();
+                if (dynamicBone)
                 {
-                    componentInChildren.enabled = false;
+                    dynamicBone.enabled = false;
                 }
             }
             if (interactionsEnabled)
             {
                 EnableItemInteractionsAfterDelay(60);
             }
-            float num = 30f;
+            float throwerResetDelay = 30f;
             if (EntityType == EntityType.Ball)
             {
-                num = 10f;
+                throwerResetDelay = 10f;
             }
-            base.StartCoroutine(ResetThrowingEntity(num));
+            base.StartCoroutine(ResetThrowingEntity(throwerResetDelay));
         }
 
         private void Update()
         {
-            bool flag = FindWater();
-            if (!inWater && flag)
+            bool isInWater = FindWater();
+            if (!inWater && isInWater)
             {
                 inWater = true;
                 MasterAudio.PlaySound3DFollowTransformAndForget("ImpactWater", transform, 1f, null, 0f, null);
                 App.ParticleSpawner.SpawnParticle(ParticleSpawner.ParticleType.WaterSplash, transform.position, transform.rotation);
             }
-            else if (inWater && !flag)
+            else if (inWater && !isInWater)
             {
                 inWater = false;
                 MasterAudio.PlaySound3DFollowTransformAndForget("ImpactWater", transform, 1f, null, 0f, null);
@@ -221,10 +220,9 @@ namespace jalbevik.creatures.entity
         {
             if (IsOwner && colliders != null && colliders.Length != 0 && controllerCollider != null && controllerCollider.enabled)
             {
-                Collider[] array = colliders;
-                for (int i = 0; i < array.Length; i++)
+                for (int i = 0; i < colliders.Length; i++)
                 {
-                    Collider collider = array[i];
+                    Collider collider = colliders[i];
                     if (collider.enabled)
                     {
                         Physics.IgnoreCollision(collider, controllerCollider, IgnoreCollisions);
@@ -284,11 +282,11 @@ namespace jalbevik.creatures.entity
             if (collision.contacts.Length > 0)
             {
                 ContactPoint contactPoint = collision.contacts[0];
-                int num = contactPoint.otherCollider.gameObject.layer;
+                int layer = contactPoint.otherCollider.gameObject.layer;
                 float magnitude = collision.relativeVelocity.magnitude;
                 URPC("RPC_CollisionSound", NetworkReceivers.All, new object[]
                 {
-                    num,
+                    layer,
                     contactPoint.point,
                     magnitude
                 });
@@ -300,10 +298,10 @@ namespace jalbevik.creatures.entity
         {
             if (layer == LayerMask.NameToLayer(App.Layers.Terrain))
             {
-                string text = "Impact" + TerrainSurface.SoundGroupForTerrain(point);
-                if (text != null)
+                string soundGroup = "Impact" + TerrainSurface.SoundGroupForTerrain(point);
+                if (soundGroup != null)
                 {
-                    MasterAudio.PlaySound3DAtVector3AndForget(text, point, Mathf.Clamp(magnitude / 3f, 0f, 1f), null, 0f, null);
+                    MasterAudio.PlaySound3DAtVector3AndForget(soundGroup, point, Mathf.Clamp(magnitude / 3f, 0f, 1f), null, 0f, null);
                 }
             }
             else

@@ -203,7 +203,7 @@ namespace jalbevik.creatures.entity
         /// runs, which stops a second copy from starting.
         /// </summary>
         IEnumerator PlayBreathingSoundRoutine;
-        float hungerNormalized;
+        float energyNormalized;
         IEnumerator PlayStomachEmptySoundRoutine;
         IEnumerator DrownRoutine;
         
@@ -393,9 +393,9 @@ namespace jalbevik.creatures.entity
 				StartCoroutine(PlayBreathingSoundRoutine);
 			}
 			
-			hungerNormalized = attributeSystem.GetNormalizedValue (AttributeSystem.AttributeType.Energy);
+			energyNormalized = attributeSystem.GetNormalizedValue (AttributeSystem.AttributeType.Energy);
 					
-			if(hungerNormalized < 0.25f && PlayStomachEmptySoundRoutine == null) 
+			if(energyNormalized < 0.25f && PlayStomachEmptySoundRoutine == null) 
 			{
 				PlayStomachEmptySoundRoutine = PlayStomachGrumbleSound();
 				StartCoroutine(PlayStomachEmptySoundRoutine);
@@ -447,12 +447,12 @@ namespace jalbevik.creatures.entity
 		
 		IEnumerator PlayStomachGrumbleSound() 
 		{		
-			while(hungerNormalized < 0.25f) 
+			while(energyNormalized < 0.25f) 
 			{
 				MasterAudio.PlaySound3DFollowTransformAndForget("TummyGrumble", transform);
 				
                 // Grumble interval grows with energy, from 5 s at empty to 30 s at full.
-                float delay = Mathf.Lerp(5f, 30f, hungerNormalized);
+                float delay = Mathf.Lerp(5f, 30f, energyNormalized);
 				yield return new WaitForSeconds(delay);
 			}
 			
@@ -564,24 +564,24 @@ namespace jalbevik.creatures.entity
 		protected void SetupMovementSpeed()
 		{
 			float targetSpeed;		
-			bool stamina = false;
-			Attribute s = attributeSystem.GetAttribute(AttributeSystem.AttributeType.Stamina);
+			bool canSprint = false;
+			Attribute stamina = attributeSystem.GetAttribute(AttributeSystem.AttributeType.Stamina);
 			// Sprinting needs stamina and energy above zero and the player not waist deep. In FPS
 			// mode the move input must also point mostly forward (dot above 0.3), so sprinting
 			// sideways or backward falls back to jogging.
-			if(s.CurrentValue > 0 && !waistDeepInWater && attributeSystem.GetNormalizedValue(AttributeSystem.AttributeType.Energy) > 0) 
+			if(stamina.CurrentValue > 0 && !waistDeepInWater && attributeSystem.GetNormalizedValue(AttributeSystem.AttributeType.Energy) > 0) 
 			{
 				if(Command.FPSMode)
 				{
-					stamina = Vector3.Dot(Command.moveInput, Vector3.forward) > 0.3;					
+					canSprint = Vector3.Dot(Command.moveInput, Vector3.forward) > 0.3;					
 				}
 				else
 				{
-					stamina = true;
+					canSprint = true;
 				}
 			}
 			
-			if (Command.sprint && !inTurn && stamina)
+			if (Command.sprint && !inTurn && canSprint)
 			{
 				targetSpeed = settings.sprintSpeed;
 				movementSpeed = MovementSpeed.Sprinting;
@@ -613,12 +613,12 @@ namespace jalbevik.creatures.entity
 							
 				if(Command.sprint && horizontalVelocityMagnitude > 0.1f && motor.Grounded)
 				{
-	                s.RechargeOn = false;
-	                s.Decrease(staminaDecrease * Time.deltaTime);
+	                stamina.RechargeOn = false;
+	                stamina.Decrease(staminaDecrease * Time.deltaTime);
 				}
 				else
 				{
-					s.RechargeOn = true;
+					stamina.RechargeOn = true;
 				}			
 			}
 			

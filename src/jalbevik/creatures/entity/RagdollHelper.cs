@@ -153,15 +153,15 @@ namespace jalbevik.creatures.entity
         {
             // newValue true turns every collider under rootBone off and makes the rigidbodies
             // kinematic, and false does the reverse and gives each rigidbody characterVelocity.
-            Component[] bodies = rootBone.GetComponentsInChildren(typeof(Collider));
-            foreach(Component c in bodies)
+            Component[] colliders = rootBone.GetComponentsInChildren(typeof(Collider));
+            foreach(Component c in colliders)
             {
                 Collider cc = (Collider)c;
                 cc.enabled = !newValue;
             }
 
-            Component[] components = rootBone.GetComponentsInChildren(typeof(Rigidbody));
-            foreach(Component c in components)
+            Component[] rigidbodies = rootBone.GetComponentsInChildren(typeof(Rigidbody));
+            foreach(Component c in rigidbodies)
             {
                 (c as Rigidbody).isKinematic = newValue;
                 if(!(c as Rigidbody).isKinematic)

@@ -205,8 +205,8 @@ namespace jalbevik.creatures.entity
                     var ray = new Ray(draggableEye.EyeballTransform.position, delta.normalized);
                     // The ray runs one unit past the target's pivot so that the target's own
                     // collider is reached.
-                    RaycastHit[] hit = Physics.RaycastAll(ray, delta.magnitude + 1, layerMask.value);
-                    var list = new List<RaycastHit>(hit);
+                    RaycastHit[] hits = Physics.RaycastAll(ray, delta.magnitude + 1, layerMask.value);
+                    var list = new List<RaycastHit>(hits);
                     // RaycastAll returns hits in no set order, so they are sorted nearest first
                     // before walking them.
                     list.Sort((r1, r2) => r1.distance.CompareTo(r2.distance));

@@ -68,10 +68,10 @@ namespace jalbevik.creatures.entity
 		void SpawnEgg(TextAsset asset, Vector3 position)
 		{
 			LifeBlockModel model = LifeBlockModel.Deserialize(asset.bytes);
-			CreatureClassification classy = new CreatureClassification();
-			classy.BuildClassification(model);
+			CreatureClassification classification = new CreatureClassification();
+			classification.BuildClassification(model);
 			
-			App.EntityFactory.InstantiateEgg(position, transform.rotation, model, classy.SpeciesHash, (EggEntity ctrl) => { return; });
+			App.EntityFactory.InstantiateEgg(position, transform.rotation, model, classification.SpeciesHash, (EggEntity ctrl) => { return; });
 		}
 
 		void SpawnBreakable(int id, Vector3 position)

@@ -45,13 +45,13 @@ public class FurnaceInteraction : LifeBlockHelper, IInteraction
 
 			// Started on App.GameLoop rather than this component, so the check does not depend on
 			// this object's coroutines.
-			App.GameLoop.StartCoroutine(CheckWorkBenchDistance(sender));
+			App.GameLoop.StartCoroutine(CheckFurnaceDistance(sender));
 
 			App.Onboarding.SetFurnaceInventory();
 		}
 	}
 
-	IEnumerator CheckWorkBenchDistance(IInteractionController sender)
+	IEnumerator CheckFurnaceDistance(IInteractionController sender)
 	{
 		while (true)
 		{

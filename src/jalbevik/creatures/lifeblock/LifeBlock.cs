@@ -707,13 +707,13 @@ namespace jalbevik.creatures.lifeblock
                 femurRight.Creature = creature;
                 if (GetSide(Attachable.Parent.transform, transform) == Side.Left)
                 {
-                    femurLeft.PhaseMultiplier = 0;
-                    femurRight.PhaseMultiplier = 0;
+                    femurLeft.PhaseOffset = 0;
+                    femurRight.PhaseOffset = 0;
                 }
                 else
                 {
-                    femurLeft.PhaseMultiplier = Mathf.PI;
-                    femurRight.PhaseMultiplier = Mathf.PI;
+                    femurLeft.PhaseOffset = Mathf.PI;
+                    femurRight.PhaseOffset = Mathf.PI;
                 }
             }
 
@@ -1722,7 +1722,6 @@ namespace jalbevik.creatures.lifeblock
             }
         }
         
-        static Action<ItemEntity> rc;
         
         /// <summary>
         /// Removes every null or destroyed entry first, then sorts the list in place by squared distance from

@@ -82,9 +82,9 @@ namespace jalbevik.creatures.entity.empathicintelligence
 			float wins = GetMemory(InteractionType.HurtOtherEntity) + GetMemory(InteractionType.KilledOtherEntity);
 			float losses = GetMemory(InteractionType.HurtByEntity) + GetMemory(InteractionType.KilledByEntity);
 
-			float balance = wins + losses;
+			float totalFights = wins + losses;
 			// Wins and losses of 30 and 10 give 0.5.
-			float fightIndex = (wins - losses) / balance;
+			float fightIndex = (wins - losses) / totalFights;
 			if(float.IsNaN(fightIndex))
 				return 0;
 			return fightIndex;
