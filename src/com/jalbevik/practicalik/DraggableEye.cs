@@ -60,7 +60,7 @@ namespace com.jalbevik.practicalik{
 					angOld = 25;
 				}
 				// Converts degrees to radians, because Vector3.RotateTowards takes radians.
-				angOld = 0.0174532924f * angOld;
+				angOld = Mathf.Deg2Rad * angOld;
 				eyeballForward = Vector3.RotateTowards (EyeForward.forward, eyeballForward, angOld, 0.0f);
 				EyeballTransform.rotation = Quaternion.LookRotation (eyeballForward);
 			}

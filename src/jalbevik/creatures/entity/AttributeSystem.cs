@@ -58,19 +58,19 @@ namespace jalbevik.creatures.entity
             attributes = new Attribute[4];
 
             // Health
-            attributes[0] = new Attribute(maxValue: 100.0f, minValue: 0.0f, decayPerSecond: 1.0f, rechargePerSecond: 1.0f);
+            attributes[(int)AttributeType.Health] = new Attribute(maxValue: 100.0f, minValue: 0.0f, decayPerSecond: 1.0f, rechargePerSecond: 1.0f);
 
 			// Energy
-			attributes[1] = new Attribute(maxValue: 100.0f, minValue: 0.0f, decayPerSecond: 0.10f, rechargePerSecond: 0.0f);
+			attributes[(int)AttributeType.Energy] = new Attribute(maxValue: 100.0f, minValue: 0.0f, decayPerSecond: 0.10f, rechargePerSecond: 0.0f);
             
 			// Rest
-			attributes[2] = new Attribute(maxValue: 900.0f, minValue: 0.0f, decayPerSecond: 0.90f, rechargePerSecond: 3.6f);
+			attributes[(int)AttributeType.Rest] = new Attribute(maxValue: 900.0f, minValue: 0.0f, decayPerSecond: 0.90f, rechargePerSecond: 3.6f);
 
 			// Stamina
-			attributes[3] = new Attribute(maxValue: 100.0f, minValue: 0.0f, decayPerSecond: 0.0f, rechargePerSecond: 10.0f);
+			attributes[(int)AttributeType.Stamina] = new Attribute(maxValue: 100.0f, minValue: 0.0f, decayPerSecond: 0.0f, rechargePerSecond: 10.0f);
 
 			// Health doesn't diminish
-			attributes[0].DiminishOn = false;
+			attributes[(int)AttributeType.Health].DiminishOn = false;
     	}
 
 		public void RegisterSystem()

@@ -273,12 +273,12 @@ namespace jalbevik.creatures.entity {
             // Index order matches ControllerState: Spawn 0, AIControlled 1, PlayerControlled 2,
             // Frozen 3, Inactive 4, Dead 5.
             States = new CreatureState[6];
-            States[0] = new CreatureSpawnState(this);
-            States[1] = new CreatureAIControlledState(this);
-            States[2] = new CreaturePlayerControlledState(this);
-            States[3] = new CreatureFrozenState(this);
-            States[4] = new CreatureInactiveState(this);
-            States[5] = new CreatureDeadState(this);
+            States[(int)ControllerState.Spawn] = new CreatureSpawnState(this);
+            States[(int)ControllerState.AIControlled] = new CreatureAIControlledState(this);
+            States[(int)ControllerState.PlayerControlled] = new CreaturePlayerControlledState(this);
+            States[(int)ControllerState.Frozen] = new CreatureFrozenState(this);
+            States[(int)ControllerState.Inactive] = new CreatureInactiveState(this);
+            States[(int)ControllerState.Dead] = new CreatureDeadState(this);
 
             // Stays Unset until NetworkStart or OfflineStart moves it to Spawn.
             SetActiveState(ControllerState.Unset);
@@ -633,8 +633,7 @@ namespace jalbevik.creatures.entity {
                 if (Command.FPSMode)
                 {
                     float dot = Vector3.Dot(Command.moveInput, Vector3.forward);
-                    bool yea = dot > .3f;
-                    validSprint = yea;
+                    validSprint = dot > .3f;
                 }
                 else
                 {

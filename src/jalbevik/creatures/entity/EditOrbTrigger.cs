@@ -80,7 +80,7 @@ namespace jalbevik.creatures.entity
 
             StopParticleSystem();
 
-            mask = LayerMask.GetMask("NonblockMove", "BlockMove");
+            mask = LayerMask.GetMask(App.Layers.NonblockMove, App.Layers.BlockMove);
         }
 
         /// <summary>

@@ -204,7 +204,7 @@ namespace jalbevik.creatures.entity
 
 			this.levelScore = 0f;
 
-			this.mask = LayerMask.GetMask("NonblockMove", "BlockMove");
+			this.mask = LayerMask.GetMask(App.Layers.NonblockMove, App.Layers.BlockMove);
 
 			for (int i = 0; i < Levels.Length; i++)
 			{

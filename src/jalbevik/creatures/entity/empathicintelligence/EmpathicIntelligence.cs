@@ -174,7 +174,7 @@ namespace jalbevik.creatures.entity.empathicintelligence
 					// AcceptedFriendIndex, is never prey, whatever the power gap.
 					if(eKnowledge.ThreatPercentage() > ScaredOfThreatIndex || eKnowledge.LikePercentage() > AcceptedFriendIndex)
 					{
-						return 0;
+						return NonFoodIndex;
 					}
 				}
 				// The score is then scaled by the entity's curiosity rating. It is moved between
