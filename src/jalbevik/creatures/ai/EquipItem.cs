@@ -29,7 +29,7 @@ namespace jalbevik.creatures.ai
 		{
 			// The shared entity must be an ItemEntity; the cast throws otherwise.
 			ItemEntity ie = (ItemEntity)itemEntity.Value;
-			ie.Interact((CreatureController)controller);
+			ie.Interact(controller);
 			holdingItem.Value = true;
 
 			// The counter is post-incremented, so the first event reports 0. worldPosition is sent

@@ -383,9 +383,9 @@ namespace jalbevik.creatures.lifeblock
 			writer.Write((UInt16)toWrite.Data.HashId);
 			writer.Write((byte)OrientationForVector (toWrite.orientation));
 			writer.Write((UInt16)toWrite.index);
-			writer.Write((float)toWrite.offsetFromParentToChildLocal.x);
-			writer.Write((float)toWrite.offsetFromParentToChildLocal.y);
-            writer.Write((float)toWrite.offsetFromParentToChildLocal.z);
+			writer.Write(toWrite.offsetFromParentToChildLocal.x);
+			writer.Write(toWrite.offsetFromParentToChildLocal.y);
+            writer.Write(toWrite.offsetFromParentToChildLocal.z);
             writer.Write((byte)toWrite.limbNode);
             writer.Write((byte)toWrite.rotationAroundOrientation);
 			writer.Write((UInt16)toWrite.Children.Count);
