@@ -141,11 +141,11 @@ namespace jalbevik.creatures
 
 		/// <summary>
 		/// Region file path built from the region indices, e.g. save SaveGame1 with posX 3 and posZ
-		/// 12 gives SavedGames/SaveGame1/Chunks/312.csc.
+		/// 12 gives SavedGames/SaveGame1/Chunks/3_12.csc.
 		/// </summary>
 		string SavedChunkPath (string saveName, int posX, int posZ)
 		{
-			return Path.GetFullPath (string.Format ("{0}/Chunks/{1}{2}.csc", SavedGamePath (saveName), posX, posZ));
+			return Path.GetFullPath (string.Format ("{0}/Chunks/{1}_{2}.csc", SavedGamePath (saveName), posX, posZ));
 		}
 
 		/// <summary>
@@ -559,7 +559,7 @@ namespace jalbevik.creatures
 
 		#region Saving
 		/// <summary>
-		/// File format: one count byte, then for each entity a type byte followed by that entity's
+		/// File format: a four-byte count, then for each entity a type byte followed by that entity's
 		/// own data; Deserialize reads in the same order. Entities are written one per frame, and
 		/// then the finished stream goes to disk on a new thread.
 		/// </summary>
@@ -569,7 +569,7 @@ namespace jalbevik.creatures
 			BinaryWriter writer = new BinaryWriter(stream);
 
 			// Write out the number of entities.
-			byte entityCount = (byte)entitiesSet.Count;
+			int entityCount = entitiesSet.Count;
 			writer.Write(entityCount);
 
 			foreach (IEntity entity in entitiesSet)
@@ -617,7 +617,7 @@ namespace jalbevik.creatures
 			MemoryStream stream = new MemoryStream(data);
 			BinaryReader reader = new BinaryReader(stream);
 
-			int entityCount = reader.ReadByte();
+			int entityCount = reader.ReadInt32();
 			int loadedEntities = 0;
 			for (int i = 0; i < entityCount; i++)
 			{
